@@ -1,0 +1,11 @@
+namespace DemigodPanel
+{
+    /// <summary>
+    /// Picks which style the meters are drawn in.
+    /// </summary>
+    internal enum MeterStyle
+    {
+        DemigodPanel,
+        NorseDemigods,
+    }
+}
