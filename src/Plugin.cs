@@ -827,7 +827,7 @@ namespace DemigodPanel
                 && !(_tmpField != null && _tmpField.isFocused);
         }
 
-        public static bool Pressed(KeyboardShortcut shortcut)
+        public static bool Pressed(this KeyboardShortcut shortcut)
         {
             // The main key must go down this frame with every modifier held.
             if (shortcut.MainKey == KeyCode.None
@@ -847,7 +847,7 @@ namespace DemigodPanel
             return true;
         }
 
-        public static Sprite ToSprite(Texture2D texture)
+        public static Sprite ToSprite(this Texture2D texture)
         {
             // The sprite covers the whole texture, and its pivot is at the centre.
             return texture == null

@@ -9,6 +9,7 @@ namespace DemigodPanel.Logic
         TwoHeavy,
         SetFenris,
         SetBerserker,
+        Always,
     }
 
     /// <summary>

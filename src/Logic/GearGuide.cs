@@ -2,20 +2,6 @@ using System.Collections.Generic;
 
 namespace DemigodPanel.Logic;
 
-// What a weapon attack resolves to.
-public struct WeaponProbe
-{
-    public int Skill;
-    public int ItemType;
-    public bool Himminafl;
-    public bool Bare;       // no weapon drawn
-    public bool FrostStaff;
-    public bool HandsFull;
-}
-
-// How strictly an item type has to match a rule.
-public enum Tri : byte { Any, Yes, No }
-
 // One weapon shape a rule applies to.
 public readonly struct WeaponMatch
 {
@@ -72,6 +58,7 @@ public sealed class WeaponRule
     /// The rule applies when any one of these shapes matches; an empty array never matches.
     /// </summary>
     private readonly WeaponMatch[] _any;
+    internal WeaponMatch[] Any => _any;
 
     public WeaponRule(Tier tier, string line, string kind, bool speed, string tip, params WeaponMatch[] any)
     {
@@ -103,22 +90,6 @@ public sealed class ArmorRule
         Need = need;
         Line = line;
         Tip = tip;
-    }
-}
-
-// One god's gear guide: its weapon rules and armour rules.
-public sealed class GodGear
-{
-    public readonly WeaponRule[] Weapons;
-    public readonly ArmorRule[] Armor;
-
-    public Movement Movement;
-    public string MovementTip;
-
-    public GodGear(WeaponRule[] weapons, ArmorRule[] armor)
-    {
-        Weapons = weapons;
-        Armor = armor;
     }
 }
 

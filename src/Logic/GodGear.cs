@@ -1,10 +1,10 @@
-using DemigodPanel.Prefabs;
 using System;
 using System.Collections.Generic;
 
 namespace DemigodPanel.Logic
 {
     // What a god wants in their hands and on them.
+    // One god's gear guide: its weapon rules and armour rules.
     public sealed class GodGear
     {
         /// <summary>
@@ -35,9 +35,16 @@ namespace DemigodPanel.Logic
         /// True when at least one Best rule matched.
         /// </summary>
         public bool Favoured;
+        /// <summary>The matched lines that help the kit in hand.</summary>
         public readonly List<WeaponRule> Gets = new List<WeaponRule>(4);
+        /// <summary>The matched lines the god grants only by trading a power away.</summary>
         public readonly List<WeaponRule> Trades = new List<WeaponRule>(2);
+        /// <summary>What the god is still owed; empty once anything is favoured.</summary>
         public readonly List<WeaponRule> Missing = new List<WeaponRule>(4);
+        /// <summary>
+        /// A weapon that suits only while a buff holds. It favours the kit only while that buff
+        /// is up — it says so, and is never counted among the Missing.
+        /// </summary>
         public readonly List<WeaponRule> Conditional = new List<WeaponRule>(4);
     }
 
@@ -86,7 +93,8 @@ namespace DemigodPanel.Logic
                 else if (r.Tier == Tier.Best)
                     v.Missing.Add(r);
             }
-            // Nothing is missing once the hand favours the god.
+            // Nothing is missing once the hand favours the god. Missing is cleared only after the
+            // whole loop, so a Best match late in the table still empties what an earlier rule added.
             if (v.Favoured)
                 v.Missing.Clear();
             return v;
@@ -109,7 +117,7 @@ namespace DemigodPanel.Logic
                     // Demoted rules lose their kind, and with no Best left the changed gear never
                     // makes a weapon Favoured nor lists anything as Missing.
                     if (r.Tip == null || fits(r.Tip))
-                        weapons.Add(r.Tier == Tier.Best ? new WeaponRule(Tier.Good, r.Line, null, r.Speed, r.Tip, r) : r);
+                        weapons.Add(r.Tier == Tier.Best ? new WeaponRule(Tier.Good, r.Line, null, r.Speed, r.Tip, r.Any) : r);
                 }
             }
             // Armor rules keep their need unchanged; only the line and tip decide whether they

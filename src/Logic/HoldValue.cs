@@ -12,7 +12,7 @@ namespace DemigodPanel.Logic
     }
 
     /// <summary>
-    /// Three-way condition where Any matches either state.
+    /// Three-way condition where Any matches either state: how strictly a flag has to match a rule.
     /// </summary>
     public enum Tri : byte
     {
@@ -22,14 +22,15 @@ namespace DemigodPanel.Logic
     }
 
     /// <summary>
-    /// Facts about the weapon in hand that entries are matched against.
+    /// Facts about the weapon in hand that entries are matched against: what a weapon attack
+    /// resolves to.
     /// </summary>
     public struct WeaponProbe
     {
         public int Skill;
         public int ItemType;
         public bool Himminafl;
-        public bool Bare;
+        public bool Bare;       // no weapon drawn
         public bool HandsFull;
         public bool FrostStaff;
     }

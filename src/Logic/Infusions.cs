@@ -3,6 +3,9 @@ using System.Collections.Generic;
 namespace DemigodPanel.Logic
 {
     // The infusion item each god takes, and the infusions any god may use.
+    /// <summary>
+    /// The whole-realm infusions grant every god's attribute at once.
+    /// </summary>
     public static class Infusions
     {
         /// <summary>
@@ -12,14 +15,19 @@ namespace DemigodPanel.Logic
 
         /// <summary>
         /// Case-insensitive, since keys are lowercase; null or unknown gods give null.
+        /// A god's infusion item as it is configured, keyed by that god's content-file tag. The item
+        /// is the prefab name.
         /// </summary>
         public static string ItemOf(string god)
             => god != null && Items.TryGetValue(god.ToLowerInvariant(), out var it) ? it : null;
 
+        /// <summary>The gods that have an infusion item.</summary>
         public static IEnumerable<string> GodsWithItems => Items.Keys;
 
         /// <summary>
         /// Exact, case-sensitive match on the attribute type name; null matches nothing.
+        /// Whether the attribute named by type name (e.g. <c>"AttributeInfusedKvasir"</c>) grants all
+        /// the gods at once — only Liquid Frost and Morgen's Heart.
         /// </summary>
         public static bool IsEveryGod(string attributeTypeName)
         {
@@ -28,6 +36,9 @@ namespace DemigodPanel.Logic
             return false;
         }
 
+        /// <summary>
+        /// Keys must be lower case to match the lowered lookup.
+        /// </summary>
         static readonly Dictionary<string, string> Items = new Dictionary<string, string>
         {
             { "brokkr", "InfusedIron" },       { "eir", "InfusedHoney" },
@@ -45,6 +56,10 @@ namespace DemigodPanel.Logic
             { Key = key; Prefab = prefab; Attribute = attribute; }
         }
 
+        /// <summary>
+        /// The whole-realm infusions — Liquid Frost and Morgen's Heart — which the mod reads as
+        /// handing the player every god's attribute.
+        /// </summary>
         public static readonly EveryGodItem[] EveryGod = new[]
         {
             new EveryGodItem("liquidfrost",  "InfusedLiquidFrost",  "AttributeInfusedLiquidFrost"),

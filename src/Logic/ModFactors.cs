@@ -7,6 +7,11 @@ namespace DemigodPanel.Logic
     /// Of is the factor of one kind on its own. PercentOf gives the percentage a single
     /// source contributes to a kind.
     /// </summary>
+    /// <remarks>
+    /// This is every figure's one source. A new consumer for a kind must route through
+    /// <see cref="Apply(ModKind, double)"/> or <see cref="Of(ModKind)"/> — never a fresh constant
+    /// beside them — or the figure stops agreeing with what the server applies.
+    /// </remarks>
     public struct ModFactors
     {
         /// <summary>
@@ -24,14 +29,15 @@ namespace DemigodPanel.Logic
         private double _morgenDamage;
         private double _morgenHealth;
 
+        /// <summary>The boosts currently counted into the global kinds, for a tint to name.</summary>
         public Boost Active { get; private set; }
 
         public static ModFactors From(ISettingSource source, bool liquidFrost, bool morgenHeart)
         {
             ModFactors factors = new ModFactors();
             factors._built = true;
-            // Server modifiers are percentages turned into factors: 150 gives 1.5. A missing
-            // setting or a null source gives 1.
+            // Server modifiers are percentages turned into factors: 150 gives 1.5, and 0 zeroes the
+            // figure. A missing setting or a null source gives 1.
             factors._damage = Percent(source, "Configs.SpecialDamageModifier");
             factors._healing = Percent(source, "Configs.SpecialHealingModifier");
             factors._attackSpeed = Percent(source, "Configs.SpecialAttackSpeedModifier");
@@ -45,7 +51,7 @@ namespace DemigodPanel.Logic
             factors._morgenHealth = morgenHeart ? 1d + Bonus(source, "AttributeInfusedMorgenHeart.BonusHealth") : 1d;
 
             // A source is active only if it changes a factor. An infusion with a zero bonus, or a
-            // server modifier of 100, is left out.
+            // server modifier of 100, is left out, so it does not tint.
             Boost active = Boost.None;
             if (factors._frostDamage != 1d || factors._frostHealing != 1d)
             {
@@ -79,8 +85,12 @@ namespace DemigodPanel.Logic
             return factors;
         }
 
+        /// <summary>
+        /// The factor a kind's every figure-line carries — the one value a line may be built on.
+        /// </summary>
         public double Of(ModKind kind)
         {
+            // An unbuilt value scales nothing, so Apply returns the raw figure unchanged.
             if (!_built)
             {
                 return 1d;
@@ -116,6 +126,10 @@ namespace DemigodPanel.Logic
             }
         }
 
+        /// <summary>
+        /// The figure for one kind's raw magnitude, factored — and a no-op at 100%. A line names the
+        /// kind its figure carries; <c>raw</c> is the magnitude the mod holds.
+        /// </summary>
         public double Apply(ModKind kind, double raw)
         {
             if (kind == ModKind.None)
@@ -123,8 +137,8 @@ namespace DemigodPanel.Logic
                 return raw;
             }
             double factor = Of(kind);
-            // Excess kinds scale only the distance from 100. With factor 1.5, raw 130 gives 145
-            // and raw 80 gives 70.
+            // Excess kinds scale only the distance from 100, so a figure held at 100 stays put. With
+            // factor 1.5, raw 130 gives 145 and raw 80 gives 70.
             switch (kind)
             {
                 case ModKind.DamageExcess:
@@ -137,11 +151,13 @@ namespace DemigodPanel.Logic
 
         /// <summary>
         /// Keep this in step with the factors Of combines for each kind. Masking with Active drops
-        /// sources whose factor stays at 1.
+        /// sources whose factor stays at 1. Which held boost feeds the kinds named, for a tint to
+        /// name it.
         /// </summary>
         public Boost SourcesOf(ModKind kinds)
         {
             Boost boost = Boost.None;
+            // Kinds is read as flags, so ModKind must stay a bit set for these tests to hold.
             if ((kinds & (ModKind.Damage | ModKind.DamageFlat | ModKind.SummonDamage | ModKind.DamageExcess)) != 0)
             {
                 boost |= Boost.ServerDamage;

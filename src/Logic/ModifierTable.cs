@@ -4,54 +4,6 @@ using System.Collections.Generic;
 namespace DemigodPanel.Logic
 {
     /// <summary>
-    /// Which reader reads a NorseDemigods modifier. An unlisted id stays <see cref="None"/> rather than
-    /// being guessed.
-    /// </summary>
-    [Flags]
-    public enum ModKind : ushort
-    {
-        /// <summary>
-        /// The zero value is what Of returns for null and unlisted ids, and what an override uses
-        /// to take an id off the generated map.
-        /// </summary>
-        None = 0,
-        /// <summary>
-        /// Each kind is a distinct bit so kinds can be combined, but every entry in both maps holds
-        /// exactly one.
-        /// </summary>
-        Damage = 1 << 0,
-        DamageSum = 1 << 1,
-        Resist = 1 << 2,
-        Knockback = 1 << 3,
-        Backstab = 1 << 4,
-        Effect = 1 << 5,
-        Attribute = 1 << 6,
-        Category = 1 << 7,
-        Global = 1 << 8,
-        Absorb = 1 << 9,
-        SpellDamage = 1 << 10,
-    }
-
-    /// <summary>
-    /// Unit a modifier value prints in.
-    /// </summary>
-    public enum Unit
-    {
-        /// <summary>
-        /// The order here is not relied on by the parser; ParseUnit maps each suffix by name.
-        /// </summary>
-        Number,
-        Plus,
-        Percent,
-        PlusPercent,
-        Seconds,
-        Meters,
-        Hp,
-        HpPerSecond,
-        Times,
-    }
-
-    /// <summary>
     /// The NorseDemigods modifier-id → reader map (generated once).
     /// </summary>
     public static class ModifierTable

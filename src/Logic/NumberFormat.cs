@@ -12,8 +12,8 @@ namespace DemigodPanel.Logic
         public static string Format(double value, Unit unit)
         {
             // The digits are computed once from the raw value; the sign test below also uses the
-            // raw value, so a tiny negative such as -0.001 prints as "+0" under Plus because it is
-            // compared, not rounded.
+            // raw value, so a tiny negative such as -0.001 prints as "0" under Plus, with no sign,
+            // because it is compared, not rounded.
             string d = Digits(value);
             switch (unit)
             {

@@ -5,6 +5,9 @@ namespace DemigodPanel.Logic
     /// </summary>
     public enum Unit
     {
+        /// <summary>
+        /// The order here is not relied on by the parser; ParseUnit maps each suffix by name.
+        /// </summary>
         Number,
         Plus,
         Percent,

@@ -4,11 +4,21 @@ namespace DemigodPanel.Logic
 {
     /// <summary>
     /// Flags, so a value can carry several modifier kinds; ushort leaves room for five more bits.
+    /// Which reader reads a NorseDemigods modifier. An unlisted id stays <see cref="None"/> rather than
+    /// being guessed.
     /// </summary>
     [Flags]
     public enum ModKind : ushort
     {
+        /// <summary>
+        /// The zero value is what Of returns for null and unlisted ids, and what an override uses
+        /// to take an id off the generated map.
+        /// </summary>
         None = 0,
+        /// <summary>
+        /// Each kind is a distinct bit so kinds can be combined, but every entry in both maps holds
+        /// exactly one.
+        /// </summary>
         Damage = 1 << 0,
         DamageFlat = 1 << 1,
         Healing = 1 << 2,
@@ -20,6 +30,17 @@ namespace DemigodPanel.Logic
         Movement = 1 << 8,
         DamageExcess = 1 << 9,
         HealingExcess = 1 << 10,
+        // The names ModifierTable's maps use for the same bits.
+        DamageSum = DamageFlat,
+        Resist = Healing,
+        Knockback = HealingFlat,
+        Backstab = SummonDamage,
+        Effect = SummonHealth,
+        Attribute = AttackSpeed,
+        Category = Jump,
+        Global = Movement,
+        Absorb = DamageExcess,
+        SpellDamage = HealingExcess,
     }
 
     /// <summary>

@@ -6,6 +6,11 @@ namespace DemigodPanel.Logic
 {
     /// Closed-form configured-value expressions, keyed by a formula id (separate from tooltip
     /// keys).
+    /// <summary>
+    /// The evaluator. One registry, two callers: the tooltip weaves come from <see cref="TryEvaluate"/>,
+    /// the config HUD asks <see cref="Scales"/> to decide what to show. Each entry names the source line
+    /// its formula follows.
+    /// </summary>
     public static class Values
     {
         /// <summary>
@@ -114,9 +119,15 @@ namespace DemigodPanel.Logic
             Defs[id] = new ValueDef(id, unit, formula, source);
         }
 
+        /// <summary>
+        /// Evaluate a registered value against a context. Ids without a formula are read as the effective
+        /// setting of that name. Returns false when the formula read something the source or state didn't
+        /// carry, or the result is not a finite number.
+        /// </summary>
         public static bool TryEvaluate(string id, ISettingSource source, ValueContext context, out double value)
             => TryEvaluate(id, source, context, out value, out _);
 
+        /// <summary>Same, and tells the caller which kinds the formula read.</summary>
         public static bool TryEvaluate(string id, ISettingSource source, ValueContext context, out double value, out ModKind kinds)
         {
             Scratch.Reset(source, context);
@@ -126,18 +137,17 @@ namespace DemigodPanel.Logic
             kinds = Scratch.Kinds;
             // Kinds and Missing are read only after the formula has run, because reads made during
             // evaluation set them. The value is still written out when this returns false. A zero
-            // divisor among the settings yields NaN or infinity and so gives false.
+            // divisor among the settings (tool_tier, air_seconds) or Pow of a negative base yields
+            // NaN or infinity instead of throwing, and so gives false.
             return !Scratch.Missing && !double.IsNaN(value) && !double.IsInfinity(value);
         }
 
         /// Every setting a formula reads, by evaluating it against a sink that records each key
-        /// and discards the value. The bound class is cleared first.
+        /// and discards the value.
         public static List<string> ReadsOf(string id, ISettingSource source, ValueContext context)
         {
             var reads = new List<string>();
             if (!Defs.TryGetValue(id, out var def)) { reads.Add(id); return reads; }
-            // This is cleared before Reset, because Reset takes its state from the context.
-            context.HasClass = null;
             Scratch.Reset(source, context);
             Scratch.Read = reads;
             // Only the keys on the branch actually taken are recorded. For example, an Infused
@@ -152,10 +162,13 @@ namespace DemigodPanel.Logic
         /// Absent an id, a value is a configured number: level-invariant by nature.
         public static bool Scales(string id, ISettingSource source, ValueContext context)
         {
+            // Ids with no formula would fall through to the plain setting read in TryEvaluate, which
+            // ignores the level; the caller's numeric scan is the fallback.
             if (!Defs.ContainsKey(id)) return false;
             // Both probes must succeed. A formula that fails at either end, or is equal at levels
             // 0 and 100, counts as level-invariant. The 1e-6 tolerance absorbs floating-point
-            // noise.
+            // noise. A value that rounds to the same number at both ends, such as a floored armor
+            // bonus with a tiny per-level rate, counts as not scaling.
             return TryEvaluate(id, source, context.AtLevel(0), out var lo)
                 && TryEvaluate(id, source, context.AtLevel(100), out var hi)
                 && Math.Abs(hi - lo) > 1e-6;
@@ -195,13 +208,16 @@ namespace DemigodPanel.Logic
 
         /// <summary>
         /// Both settings must be positive. &amp;&amp; stops at the first, so the second key is read
-        /// only when the first passes.
+        /// only when the first passes. Claws stand in for a weapon when clawing replaces punching and
+        /// natural claws are shown when unarmed.
         /// </summary>
         private static bool Claws(ValueInputs v) =>
             v.S("AttributeTitanArms.ReplacePunchingWithClawing") > 0 &&
             v.S("AttributeTitanArms.DisplayNaturalClawsWhenUnarmed") > 0;
 
         /// AttributeTitanArms.cs per-type damage, rounded to one decimal.
+        // One damage type, one hit: (PunchDamageBase + level * Adder) * (1 + U * Multiplier), scaled by
+        // SlashDamageModifier/100 on the claw path (plain punches keep a factor of 1).
         private static double ClawPerType(ValueInputs v)
         {
             double res = Claws(v) ? v.S("AttributeTitanArms.SlashDamageModifier") / 100.0 : 1.0;
@@ -222,7 +238,8 @@ namespace DemigodPanel.Logic
             // 20 give m = 0.8.
             if (heavy) m *= 1.0 - (claws ? v.S("AttributeTitanArms.SlashSpeedPenaltyOnHeavyArmor")
                                          : v.S("AttributeTitanArms.PunchSpeedPenaltyOnHeavyArmor")) / 100.0;
-            // The claw base is 1.15 and the punch base is 2.0. Example: punching with m = 0.8
+            // The claw base is 1.15 and the punch base is 2.0; it comes after the penalty, so it
+            // scales the already reduced speed. Example: punching with m = 0.8
             // gives 1.6, which the heavy speed line shows as +60%.
             return (claws ? 1.15 : 2.0) * m;
         }
@@ -273,6 +290,7 @@ namespace DemigodPanel.Logic
 
             Def("brokkr.nano_damage", Unit.Number, v => 2.0 * (v.S("AbilityNanoCube.BaseDamage") + v.S("AbilityNanoCube.DamagePerLevel") * v.L) * v.F(ModKind.DamageFlat),
                 "AbilityNanoCube.cs:166");
+            // The cluster pulses twice a second.
             Def("brokkr.nano_heal", Unit.HpPerSecond, v =>
                 2.0 * (v.S("AbilityNanoCube.HealAmountAtBaseLevel") + (v.S("AbilityNanoCube.HealAmountAtMaxLevel") - v.S("AbilityNanoCube.HealAmountAtBaseLevel")) * v.L / 100.0) * v.F(ModKind.HealingFlat),
                 "AbilityNanoCube.cs:176");
@@ -442,10 +460,12 @@ namespace DemigodPanel.Logic
                 (v.S("AbilityWindShield.HealAmountAtBaseLevel") + (v.S("AbilityWindShield.HealAmountAtMaxLevel") - v.S("AbilityWindShield.HealAmountAtBaseLevel")) * v.L / 100.0) * v.F(ModKind.HealingFlat),
                 "AbilityWindShield.cs:131");
 
+            // Three explosion ticks.
             Def("hraesvelgr.vortex_damage", Unit.Number, v => 3.0 * (v.S("AbilityVortex.ExplosionBaseDamage") + v.S("AbilityVortex.ExplosionDamagePerLevel") * v.L) * v.F(ModKind.DamageFlat), "AbilityVortex.cs:476");
             Def("hraesvelgr.cleave_lightning", Unit.Number, v => v.S("AbilityCleave.InfusedDamagePerLevel") * v.L * v.F(ModKind.DamageFlat), "AbilityCleave.cs:179");
             Def("hraesvelgr.whirlwind_lightning", Unit.Number, v => v.S("AbilityWhirlwind.InfusedDamagePerLevel") * v.L * v.F(ModKind.DamageFlat), "AbilityWhirlwind.cs:130");
 
+            // The time needed to reach 100 gliding XP at the configured rate per second.
             // This does not depend on level, so Scales reports it as invariant. Example: xp 2 and
             // modifier 100 give 50 s. A zero in either setting makes TryEvaluate return false.
             Def("hraesvelgr.air_seconds", Unit.Seconds, v => 100.0 / v.S("DemigodHraesvelgr.SkillDemigodXpGliding") / (v.S("Configs.SkillDemigodExperienceModifier") / 100.0), "DemigodHraesvelgr.cs:33");

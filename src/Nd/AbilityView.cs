@@ -240,7 +240,7 @@ namespace DemigodPanel.Nd
       switch (ability.AbilityParameters.AbilityType)
       {
         case DemigodAbility.AbilityType.AIR_ACTIVE:
-          return Loc.T("");
+          return Loc.T("$dgp_ctx_air");
         case DemigodAbility.AbilityType.BLOCK_QUICK_ACTIVE:
         case DemigodAbility.AbilityType.BLOCK_SPECIAL:
           Skills.SkillType[] skills = ability.AbilityParameters.SkillTypes;
@@ -256,7 +256,7 @@ namespace DemigodPanel.Nd
             case Skills.SkillType.Spears:
               return Loc.T("$dgp_ctx_spear");
             case Skills.SkillType.Knives:
-              return Loc.T("");
+              return Loc.T("$dgp_ctx_knife");
             default:
               return null;
           }

@@ -63,7 +63,7 @@ namespace DemigodPanel.Nd
 
         /// <summary>Where the meters are ours and the HUD is running -- ND's keep their data, not their pixels.</summary>
         public static bool OursReplaceNd =>
-            Plugin.Enabled.Value && Plugin.Meters.Value == Ui.MetersMode.Replace
+            Plugin.Enabled.Value && Plugin.Meters.Value == MeterStyle.DemigodPanel
             && Ui.UiHost.MetersAvailable;
 
         private static GameObject _parking;

@@ -142,7 +142,7 @@ namespace DemigodPanel.Ui
             bool sawSpecial = false;
             foreach (DemigodAbility ability in ordered)
             {
-                bool special = Nd.AbilityView.Kind(ability) != Nd.AbilityView.SlotKind.Ability;
+                bool special = Nd.AbilityView.Kind(ability) != Nd.AbilityKind.Slot;
                 // Special attacks hide when they are switched off; a hidden slot is one never built.
                 if (special && !Plugin.ShowSpecialAttacks.Value) { continue; }
                 // The first special attack adds an extra double gap, so with the normal gap after

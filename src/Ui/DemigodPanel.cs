@@ -449,7 +449,7 @@ namespace DemigodPanel.Ui
             _change.gameObject.SetActive(_tab != TabPantheon);
 
             Set(_levelText, Loc.F("$dgp_level", lvl));
-            if (raw >= 100f) { SetXpFill(1f); Set(_xpText, Loc.T("")); }
+            if (raw >= 100f) { SetXpFill(1f); Set(_xpText, Loc.T("$dgp_xp_max")); }
             else Set(_xpText, Loc.F("$dgp_xp", Mathf.FloorToInt(acc), Mathf.CeilToInt(XpMath.Requirement(raw))));
 
             var cap = CapLine(player, level, raw, out bool capped);

@@ -60,7 +60,7 @@ internal sealed class NumberSheet
     public Player Player { get; private set; }
 
     // The level this sheet is built for; for another god, the level after switching.
-    public void SetPlayer(Player player, bool asOtherGod)
+    public void SetPlayer(Player player, bool asOtherGod = false)
     {
         Player = player;
         float level = NdBridge.Level(player);

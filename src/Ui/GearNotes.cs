@@ -271,6 +271,8 @@ namespace DemigodPanel.Ui
 
     // One line per line of the rendered token; text after a '|' is dimmed, and a cost is drawn in
     // its own colour.
+    public static void TipLines(StringBuilder sb, NumberSheet sheet, string token, bool minus = false) => TipLines(sb, sheet, token, cost: minus, null);
+
     public static void TipLines(StringBuilder sb, NumberSheet sheet, string token, bool cost, string prefix = null)
     {
       // A null token, or one that renders to nothing, writes nothing at all.

@@ -172,7 +172,7 @@ namespace DemigodPanel.Ui
                 || type == (int)ItemDrop.ItemData.ItemType.Legs;
             // Items that are neither weapons nor armour still get a section when the god has a
             // movement rule and the item changes movement speed.
-            if (!weapon && !armor && (rules.Movement == Movement.None || s.m_movementModifier == 0f)) { return String.Empty; }
+            if (!weapon && !armor && (rules.Movement == Movement.Normal || s.m_movementModifier == 0f)) { return String.Empty; }
 
             Sheet.SetPlayer(player);
             Sheet.Begin();

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using BepInEx.Configuration;
 using DemigodPanel.Diagnostics;
 using DemigodPanel.Nd;
-using DemigodPanel.Render;
-using DemigodPanel.VitalBars;
 using Jotunn.Managers;
 using NorseDemigods;
 using NorseDemigods.Util;
@@ -424,7 +422,7 @@ internal sealed class LayoutOverlay
     /// <summary>The TMP text on the named child, if there is one.</summary>
     private static TMP_Text TextIn(Transform root, string name)
     {
-        var t = Utils.FindChild(root, name, Utils.IterativeSearchType.DepthFirst);
+        var t = global::Utils.FindChild(root, name, global::Utils.IterativeSearchType.DepthFirst);
         return t != null ? t.GetComponent<TMP_Text>() : null;
     }
 
@@ -435,7 +433,7 @@ internal sealed class LayoutOverlay
         string topic, text;
         var player = Player.m_localPlayer;
         if (tip.Index == EnergyTip)      { topic = Loc.T("$dgp_vitals_energy"); text = Texts.EnergyTooltip(player); }
-        else if (tip.Index == XpTip)     { topic = Loc.T(""); text = Texts.XpTooltip(player); }
+        else if (tip.Index == XpTip)     { topic = Loc.T("$dgp_vitals_xp"); text = Texts.XpTooltip(player); }
         else
         {
             var ability = _bar.SlotAbility(tip.Index);

@@ -54,7 +54,7 @@ namespace DemigodPanel.Ui
         /// What an ability asks of you: energy, eitr, cooldown, duration and channelling,
         /// taken from the ability's own getters.
         /// </summary>
-        public static string CostLine(DemigodAbility a, Player player, bool infused)
+        public static string CostLine(DemigodAbility a, Player player = null, bool infused = false)
         {
             // No character yet, so fall back to the configured defaults instead of the live numbers.
             if (player == null) return TemplateCostLine(a);
@@ -251,7 +251,7 @@ namespace DemigodPanel.Ui
             Sb.Append("<color=#").Append(OrangeHex).Append('>')
                 .Append(Loc.F("$dgp_level", Mathf.FloorToInt(level))).Append("</color>\n");
             Sb.Append(skill >= 100f
-                    ? Loc.T("")
+                    ? Loc.T("$dgp_xp_max")
                     : Loc.F("$dgp_xp", Mathf.FloorToInt(accumulator), Mathf.CeilToInt(XpMath.Requirement(skill))))
                 .Append("\n\n");
             Sb.Append(DemigodPanelView.CapLine(player, level, skill, out _));

@@ -68,7 +68,7 @@ namespace DemigodPanel.Ui
         {
             if (!Available || !_instance._panelGuard.Ready || !Plugin.Enabled.Value)
                 return false;
-            _instance._panel.Open(CodexPage.Pantheon);
+            _instance._panel.Open(DemigodPanelView.TabPantheon);
             // Returns whether the panel actually opened, not just whether it was asked to open.
             return _instance._panel.IsOpen;
         }

@@ -111,7 +111,7 @@ namespace DemigodPanel.Ui
             return rt;
         }
 
-        public static Image Image(Transform parent, string name, Sprite sprite, Color color, bool sliced = false)
+        public static Image Image(Transform parent, string name, Sprite sprite, Color color, bool sliced = false, bool raycast = false)
         {
             Perf.CountCreated();
             var go = new GameObject(name, typeof(RectTransform), typeof(Image));
@@ -123,8 +123,8 @@ namespace DemigodPanel.Ui
             // when sliced is requested.
             img.type = sliced && sprite != null && sprite.border != Vector4.zero ? UnityEngine.UI.Image.Type.Sliced : UnityEngine.UI.Image.Type.Simple;
             // Decorations ignore the pointer so they never block hover or click targets beneath
-            // them; Hover turns this back on.
-            img.raycastTarget = false;
+            // them, unless raycast is asked for; Hover turns this back on.
+            img.raycastTarget = raycast;
             return img;
         }
 
@@ -141,7 +141,7 @@ namespace DemigodPanel.Ui
         // `align` uses Unity's anchor naming, which refers to the TOP edge here (UpperLeft etc).
         public static Text Text(Transform parent, string text, int size, Color color,
             TextAnchor align, float x, float y, float w, float h,
-            bool bold = false, bool norse = false, bool outline = false)
+            bool bold = false, bool norse = false, bool outline = false, bool stretch = false)
         {
             Perf.CountCreated();
             var gui = GUIManager.Instance;
@@ -159,7 +159,8 @@ namespace DemigodPanel.Ui
             ui.alignment = align;
             ui.supportRichText = true;
             ui.raycastTarget = false;
-            ui.horizontalOverflow = HorizontalWrapMode.Wrap;
+            // A stretched text runs on past its box's width instead of wrapping.
+            ui.horizontalOverflow = stretch ? HorizontalWrapMode.Overflow : HorizontalWrapMode.Wrap;
             // Lines that do not fit the box height are cut rather than spilling below it.
             ui.verticalOverflow = VerticalWrapMode.Truncate;
             return ui;
@@ -409,7 +410,7 @@ namespace DemigodPanel.Ui
         }
 
         // ---- Interaction ----
-        public static HoverTarget Hover(GameObject go, Action onEnter, Action onExit, Action onClick)
+        public static HoverTarget Hover(GameObject go, Action onEnter, Action onExit, Action onClick = null)
         {
             var graphic = go.GetComponent<Graphic>();
             // Primitives here create graphics with raycasts off; the hover target needs them on to

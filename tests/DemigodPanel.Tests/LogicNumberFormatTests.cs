@@ -1,0 +1,41 @@
+using DemigodPanel.Logic;
+using Xunit;
+
+namespace DemigodPanel.Tests
+{
+    public class LogicNumberFormatTests
+    {
+        [Theory]
+        [InlineData(2.96, "3")]
+        [InlineData(1.25, "1.3")]
+        [InlineData(0.25, "0.25")]
+        [InlineData(0.125, "0.13")]
+        [InlineData(0.99499999, "1")]
+        [InlineData(-0.001, "0")]
+        [InlineData(double.NaN, "?")]
+        public void DigitsKeepTwoPlacesOnlyBelowOne(double value, string text)
+            => Assert.Equal(text, NumberFormat.Digits(value));
+
+        [Theory]
+        [InlineData(5, Unit.Plus, "+5")]
+        [InlineData(-5, Unit.Plus, "-5")]
+        [InlineData(-0.001, Unit.Plus, "0")]
+        [InlineData(25, Unit.PlusPercent, "+25%")]
+        [InlineData(25, Unit.Percent, "25%")]
+        [InlineData(2, Unit.Seconds, "2 s")]
+        [InlineData(3, Unit.HpPerSecond, "3 HP/s")]
+        [InlineData(3, Unit.Times, "3×")]
+        [InlineData(-4, Unit.Number, "-4")]
+        public void FormatAddsTheUnitsSignAndSuffix(double value, Unit unit, string text)
+            => Assert.Equal(text, NumberFormat.Format(value, unit));
+
+        [Theory]
+        [InlineData("+pct", Unit.PlusPercent)]
+        [InlineData("hps", Unit.HpPerSecond)]
+        [InlineData("x", Unit.Times)]
+        [InlineData("speed", null)]
+        [InlineData(null, null)]
+        public void SuffixNamesTheUnit(string suffix, Unit? unit)
+            => Assert.Equal(unit, NumberFormat.ParseUnit(suffix));
+    }
+}
