@@ -5,7 +5,6 @@ using DemigodPanel.Nd;
 using NorseDemigods;
 using UnityEngine;
 using UnityEngine.UI;
-using Skills = global::Skills;
 
 namespace DemigodPanel.Ui
 {

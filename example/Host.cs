@@ -1,0 +1,303 @@
+// The host's part, and no more: loads Jotunn, Norse Demigods and the plug-in the way BepInEx's chainloader does,
+// enters the game's main scene with its HUD and a local player, runs frames, and turns typed commands into a
+// player's or the game's actions. All game logic is the stand-ins' and the plug-in's.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
+using Jotunn.Managers;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Example
+{
+    internal sealed class Host
+    {
+        public sealed class Options
+        {
+            public string Config;
+            public bool Headless;
+            public string NdVersion;
+            public bool WithoutNd;
+            public string Language;
+        }
+
+        /// <summary>One frame is a twentieth of a second: `frames 20` is one second of play.</summary>
+        public const float FrameSeconds = 0.05f;
+
+        private static readonly string[] Parts = { "DemigodPanel", "DemigodAbilityBar", "DemigodMeters", "DemigodCompanions" };
+        private GameObject _hovered;
+
+        public bool Quit { get; private set; }
+
+        public static Host Start(Options options)
+        {
+            StandIn.Reset();
+            Chainloader.PluginInfos.Clear();
+            Paths.ConfigPath = options.Config;
+            Directory.CreateDirectory(options.Config);
+            GUIManager.Headless = options.Headless;
+            Game.Setup();
+            if (options.Language != null) Localization.instance.SetLanguage(options.Language);
+
+            Chainloader.Load(typeof(Jotunn.Main));
+            if (!options.WithoutNd) Chainloader.Load(typeof(NorseDemigods.NorseDemigods));
+            if (options.NdVersion != null && Chainloader.PluginInfos.TryGetValue("NorseDemigods", out PluginInfo nd))
+                nd.Metadata = new BepInPlugin(nd.Metadata.GUID, nd.Metadata.Name, options.NdVersion);
+            Chainloader.Load(typeof(DemigodPanel.Plugin));
+
+            ItemManager.RaiseItemsRegistered();
+            StandIn.LoadScene("main");
+            Game.SpawnPlayer();
+            var host = new Host();
+            host.Frames(5);
+            return host;
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++) StandIn.RunFrame(FrameSeconds);
+        }
+
+        /// <summary>Runs one command line; returns what it prints.</summary>
+        public string Run(string line)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string rest = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : string.Empty;
+            Player player = Player.m_localPlayer;
+            switch (words[0].ToLowerInvariant())
+            {
+                case "frames": Frames(int.Parse(rest)); return string.Empty;
+                case "key":
+                    KeyCode[] keys = rest.Split('+').Select(Key).ToArray();
+                    foreach (KeyCode modifier in keys.Take(keys.Length - 1)) ZInput.Hold(modifier);
+                    ZInput.Press(keys[keys.Length - 1]);
+                    Frames(1);
+                    foreach (KeyCode modifier in keys.Take(keys.Length - 1)) ZInput.Release(modifier);
+                    return string.Empty;
+                case "hold": ZInput.Hold(Key(rest)); Frames(1); return string.Empty;
+                case "release": ZInput.Release(Key(rest)); Frames(1); return string.Empty;
+                case "click": return Click(rest);
+                case "hover": return Hover(rest);
+                case "unhover": Unhover(); Frames(1); return string.Empty;
+                case "inventory": InventoryGui.s_visible = !InventoryGui.s_visible; Frames(1); return "inventory " + Open(InventoryGui.s_visible);
+                case "menu": Menu.s_visible = !Menu.s_visible; Frames(1); return "menu " + Open(Menu.s_visible);
+                case "chat": Chat.instance.m_focused = !Chat.instance.m_focused; Frames(1); return "chat " + (Chat.instance.m_focused ? "focused" : "closed");
+                case "give":
+                    ItemDrop.ItemData given = player.GetInventory().AddItem(words[1], words.Length > 2 ? int.Parse(words[2]) : 1, 1, 0, 0L, string.Empty);
+                    Frames(1);
+                    return given != null ? "given " + given.m_shared.m_name : "no item " + words[1];
+                case "equip": return WithItem(rest, item => player.EquipItem(item) ? "equipped " + rest : "cannot equip " + rest);
+                case "eat":
+                case "use": return WithItem(rest, item => { player.UseItem(player.GetInventory(), item, true); Frames(1); return "used " + rest; });
+                case "tooltip": return WithItem(rest, item => Plain(ItemDrop.ItemData.GetTooltip(item, 1, false, 0f)));
+                case "craft": return WithItem(rest, item => Plain(ItemDrop.ItemData.GetTooltip(item, 1, true, 0f)));
+                case "drag": return Drag(words[1], float.Parse(words[2]), float.Parse(words[3]));
+                case "god": return ChooseInNdMenu(player, rest);
+                case "xp": NorseDemigods.Progress.RaiseDemigodSkill(player, float.Parse(rest)); Frames(1); return string.Empty;
+                case "trophy": player.m_trophies.Add(rest); Frames(1); return string.Empty;
+                case "kill":
+                    Character enemy = new GameObject(rest).AddComponent<Character>();
+                    enemy.m_name = rest.StartsWith("$") ? rest : "$enemy_" + rest.ToLowerInvariant();
+                    enemy.SetMaxHealth(1f);
+                    enemy.SetHealth(0f);
+                    Frames(1);
+                    return "killed " + Localization.instance.Localize(enemy.m_name);
+                case "set": return Set(words[1], line.Substring(line.IndexOf(words[1]) + words[1].Length).Trim());
+                case "console":
+                    int before = global::Console.instance.m_lines.Count;
+                    bool ran = CommandManager.Instance.RunConsoleLine(rest, true);
+                    Frames(1);
+                    return ran ? string.Join("\n", global::Console.instance.m_lines.Skip(before)) : "Unknown command " + rest;
+                case "spawn": if (player == null || player.IsDead()) Game.SpawnPlayer(); Frames(1); return string.Empty;
+                case "die": player.SetHealth(0f); Frames(1); return string.Empty;
+                case "screen": Screen(int.Parse(words[1]), int.Parse(words[2])); return string.Empty;
+                case "show": return Show();
+                case "quit": StandIn.Quit(); Quit = true; return string.Empty;
+                default: return "Unknown command: " + words[0];
+            }
+        }
+
+        private static KeyCode Key(string name) => Enum.Parse<KeyCode>(name.Trim(), true);
+
+        private static string Open(bool open) => open ? "open" : "closed";
+
+        private static string WithItem(string name, Func<ItemDrop.ItemData, string> act)
+        {
+            ItemDrop.ItemData item = Player.m_localPlayer.GetInventory().GetAllItems()
+                .FirstOrDefault(i => Same(i.m_dropPrefab != null ? i.m_dropPrefab.name : null, name) || Same(i.m_shared.m_name, name));
+            return item != null ? act(item) : "no " + name + " in the inventory";
+        }
+
+        private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+        private static string Plain(string text) => Regex.Replace(text ?? string.Empty, "<[^>]*>", string.Empty);
+
+        // ---- the pointer ----
+
+        private static IEnumerable<GameObject> Visible()
+        {
+            foreach (GameObject root in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.transform.parent == null))
+                foreach (GameObject go in Tree(root.transform, 0).Select(t => t.Item1))
+                    yield return go;
+        }
+
+        private static IEnumerable<(GameObject, int)> Tree(Transform t, int depth)
+        {
+            if (!t.gameObject.activeSelf) yield break;
+            yield return (t.gameObject, depth);
+            for (int i = 0; i < t.childCount; i++)
+                foreach (var child in Tree(t.GetChild(i), depth + 1)) yield return child;
+        }
+
+        private static string TextOf(GameObject go)
+        {
+            var text = go.GetComponent<Text>();
+            if (text != null && text.enabled) return Plain(text.text);
+            var tmp = go.GetComponent<TMP_Text>();
+            return tmp != null && tmp.enabled ? Plain(tmp.text) : null;
+        }
+
+        /// <summary>The visible object showing that text (whole, then in part), else the one of that name.</summary>
+        private static GameObject Find(string label)
+        {
+            var all = Visible().ToList();
+            return all.FirstOrDefault(g => Same(TextOf(g)?.Trim(), label))
+                ?? all.FirstOrDefault(g => TextOf(g)?.IndexOf(label, StringComparison.OrdinalIgnoreCase) >= 0)
+                ?? all.FirstOrDefault(g => Same(g.name, label));
+        }
+
+        private static T Up<T>(GameObject go) where T : class
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+            {
+                T found = t.GetComponents<Component>().OfType<T>().FirstOrDefault();
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        private static PointerEventData Pointer(Vector2 at) => new PointerEventData(EventSystem.current) { position = at, pressPosition = at };
+
+        private string Click(string label)
+        {
+            GameObject go = Find(label);
+            var button = Up<Button>(go);
+            var handler = Up<IPointerClickHandler>(go);
+            if (button != null && button.interactable) button.onClick.Invoke();
+            else if (handler != null) handler.OnPointerClick(Pointer(Vector2.zero));
+            else return go == null ? "nothing shows '" + label + "'" : "'" + label + "' cannot be clicked";
+            Frames(1);
+            return string.Empty;
+        }
+
+        private string Hover(string label)
+        {
+            Unhover();
+            GameObject go = Find(label);
+            var handler = Up<IPointerEnterHandler>(go);
+            if (handler == null) return go == null ? "nothing shows '" + label + "'" : "'" + label + "' has no hover";
+            handler.OnPointerEnter(Pointer(Vector2.zero));
+            _hovered = ((Component)handler).gameObject;
+            Frames(1);
+            return string.Empty;
+        }
+
+        private void Unhover()
+        {
+            if (_hovered != null) Up<IPointerExitHandler>(_hovered)?.OnPointerExit(Pointer(Vector2.zero));
+            _hovered = null;
+        }
+
+        private string Drag(string part, float dx, float dy)
+        {
+            GameObject handle = Visible().FirstOrDefault(g => Same(g.name, "Move" + part));
+            if (handle == null) return "no drag box for " + part + " (open the inventory or the menu first)";
+            var corners = new Vector3[4];
+            ((RectTransform)handle.transform).GetWorldCorners(corners);
+            Vector2 from = (corners[0] + corners[2]) / 2f;
+            PointerEventData e = Pointer(from);
+            e.button = PointerEventData.InputButton.Left;
+            handle.GetComponent<IBeginDragHandler>().OnBeginDrag(e);
+            e.position = from + new Vector2(dx, dy);
+            handle.GetComponent<IDragHandler>().OnDrag(e);
+            Frames(1);
+            handle.GetComponent<IEndDragHandler>().OnEndDrag(e);
+            Frames(1);
+            return string.Empty;
+        }
+
+        /// <summary>Norse Demigods' own runestone menu: page to the god, Choose, and Confirm where it asks.</summary>
+        private string ChooseInNdMenu(Player player, string god)
+        {
+            NorseDemigods.CustomUI.RunestoneMenuOpen(player);
+            Frames(1);
+            for (int i = 0; i < 20 && !Same(NorseDemigods.CustomUI.RunestoneMenuGod, god); i++) Click("Next");
+            if (!Same(NorseDemigods.CustomUI.RunestoneMenuGod, god)) { NorseDemigods.CustomUI.RunestoneMenuClose(); return "no god " + god + " in the menu"; }
+            Click("Choose");
+            if (Visible().Any(g => g.name == "Confirm")) Click("Confirm");
+            Frames(2);
+            return string.Join("\n", player.m_messages.Skip(_messagesSeen)) + Seen(player);
+        }
+
+        private int _messagesSeen;
+
+        private string Seen(Player player) { _messagesSeen = player.m_messages.Count; return string.Empty; }
+
+        // ---- settings, as the configuration manager sets them ----
+
+        private string Set(string path, string value)
+        {
+            int slash = path.LastIndexOf('/');
+            string section = path.Substring(0, slash).Replace('_', ' '), key = path.Substring(slash + 1).Replace('_', ' ');
+            foreach (PluginInfo info in Chainloader.PluginInfos.Values)
+            {
+                ConfigFile config = info.Instance != null ? info.Instance.Config : null;
+                ConfigEntryBase entry = config?.Where(p => Same(p.Key.Section, section) && Same(p.Key.Key, key))
+                    .Select(p => p.Value).FirstOrDefault();
+                if (entry == null) continue;
+                entry.SetSerializedValue(value);
+                Frames(1);
+                return section + "/" + key + " = " + entry.GetSerializedValue();
+            }
+            return "no setting " + path;
+        }
+
+        private void Screen(int width, int height)
+        {
+            StandIn.SetScreenSize(width, height);
+            ((RectTransform)GUIManager.CustomGUIFront.transform).sizeDelta = new Vector2(width, height);
+            ((RectTransform)Hud.instance.m_rootObject.transform.parent).sizeDelta = new Vector2(width, height);
+            Frames(25);
+        }
+
+        // ---- what the screen shows ----
+
+        private static string Show()
+        {
+            var sb = new StringBuilder();
+            var all = Resources.FindObjectsOfTypeAll<RectTransform>().Select(r => r.gameObject).ToList();
+            foreach (string part in Parts)
+            {
+                GameObject go = all.FirstOrDefault(g => g.name == part);
+                sb.Append(part).Append(": ").Append(go == null ? "none" : go.activeInHierarchy ? "shown" : "hidden").Append('\n');
+            }
+            foreach (GameObject root in Resources.FindObjectsOfTypeAll<GameObject>().Where(g => g.transform.parent == null))
+                foreach ((GameObject go, int depth) in Tree(root.transform, 0))
+                {
+                    string text = TextOf(go);
+                    if (string.IsNullOrWhiteSpace(text)) continue;
+                    foreach (string line in text.Split('\n'))
+                        if (line.Trim().Length > 0) sb.Append(' ', depth * 2).Append(line.TrimEnd()).Append('\n');
+                }
+            return sb.ToString().TrimEnd('\n');
+        }
+    }
+}

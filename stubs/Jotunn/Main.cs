@@ -1,0 +1,100 @@
+// Stand-in for Jotunn's plug-in itself (Jotunn.Main), its NetworkCompatibility attribute, BindConfigInOrder and
+// the global ConfigurationManagerAttributes, written from DemigodPanel's callers: Plugin depends on Main.ModGuid,
+// declares itself NotEnforced, and binds every setting through BindConfigInOrder (Perf too, with the defaults).
+// The host loads Main through the Chainloader so that Plugin's hard dependency on it is met.
+using System;
+using System.Collections.Generic;
+using BepInEx;
+using BepInEx.Configuration;
+
+namespace Jotunn
+{
+    [BepInPlugin(ModGuid, ModName, Version)]
+    public class Main : BaseUnityPlugin
+    {
+        public const string ModGuid = "com.jotunn.jotunn";
+        public const string ModName = "Jotunn";
+        public const string Version = "2.24.0";
+
+        // Jotunn's managers start with it: the custom GUI follows scene loads from here on.
+        private void Awake() => _ = Managers.GUIManager.Instance;
+    }
+}
+
+namespace Jotunn.Configs
+{
+    // Plugin.cs imports this namespace and uses nothing from it; the namespace only has to exist.
+    public static class NamespaceMarker { }
+}
+
+namespace Jotunn.Utils
+{
+    public enum CompatibilityLevel { NotEnforced }
+
+    public enum VersionStrictness { None }
+
+    /// <summary>How strictly a server checks that clients run the mod; nothing enforces it here.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class NetworkCompatibilityAttribute : Attribute
+    {
+        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
+        {
+            EnforceModOnClients = enforceModOnClients;
+            EnforceSameVersion = enforceSameVersion;
+        }
+
+        public CompatibilityLevel EnforceModOnClients { get; }
+        public VersionStrictness EnforceSameVersion { get; }
+    }
+}
+
+namespace Jotunn.Extensions
+{
+    public static class ConfigFileExtensions
+    {
+        // Per file: the sections bound with sectionOrder, in first-bind order, and the settings bound per section.
+        private static readonly Dictionary<string, List<string>> OrderedSections = new();
+        private static readonly Dictionary<(string File, string Section), int> SettingCounts = new();
+
+        /// <summary>
+        /// Binds a setting for the Configuration Manager: sectionOrder prefixes the section with its number
+        /// ("1 - Section") in this file, settingOrder lists the settings in bind order, synced marks it admin-only
+        /// and says so in the description.
+        /// </summary>
+        public static ConfigEntry<T> BindConfigInOrder<T>(this ConfigFile config, string section, string key, T defaultValue,
+            string description, bool synced = true, bool sectionOrder = true, bool settingOrder = true,
+            AcceptableValueBase acceptableValues = null, Action<ConfigEntryBase> customDrawer = null,
+            ConfigurationManagerAttributes configAttributes = null)
+        {
+            lock (OrderedSections)
+            {
+                if (sectionOrder)
+                {
+                    if (!OrderedSections.TryGetValue(config.ConfigFilePath, out List<string> sections))
+                        OrderedSections[config.ConfigFilePath] = sections = new List<string>();
+                    if (!sections.Contains(section)) sections.Add(section);
+                    section = $"{sections.IndexOf(section) + 1} - {section}";
+                }
+
+                configAttributes ??= new ConfigurationManagerAttributes();
+                configAttributes.IsAdminOnly = synced;
+                configAttributes.CustomDrawer = customDrawer;
+                SettingCounts.TryGetValue((config.ConfigFilePath, section), out int bound);
+                SettingCounts[(config.ConfigFilePath, section)] = bound + 1;
+                configAttributes.Order = settingOrder ? -bound : 0;
+            }
+
+            description += synced ? " [Synced with Server]" : " [Not Synced with Server]";
+            return config.Bind(section, key, defaultValue, new ConfigDescription(description, acceptableValues, configAttributes));
+        }
+    }
+}
+
+/// <summary>How the Configuration Manager shows a setting (a ConfigDescription tag).</summary>
+public sealed class ConfigurationManagerAttributes
+{
+    public bool? IsAdvanced;
+    public bool? IsAdminOnly;
+    public int? Order;
+    public Action<ConfigEntryBase> CustomDrawer;
+}

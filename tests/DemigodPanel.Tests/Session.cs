@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BepInEx.Logging;
+using Example;
+
+namespace DemigodPanel.Tests
+{
+    /// <summary>The plug-in started in the example host, in a config folder of its own, with its log kept.</summary>
+    internal sealed class Session : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "dgp-test-" + Guid.NewGuid().ToString("N"));
+        public readonly List<string> Log = new List<string>();
+        public readonly Host Host;
+
+        public Session(Action<Host.Options> options = null, Action<string> prepare = null)
+        {
+            Directory.CreateDirectory(Dir);
+            prepare?.Invoke(Dir);
+            ManualLogSource.Logged += Keep;
+            var o = new Host.Options { Config = Dir };
+            options?.Invoke(o);
+            Host = Host.Start(o);
+        }
+
+        public string Cfg => Path.Combine(Dir, Plugin.Guid + ".cfg");
+
+        /// <summary>Runs the lines as typed commands; returns what the last printed.</summary>
+        public string Run(params string[] lines)
+        {
+            string last = string.Empty;
+            foreach (string line in lines) last = Host.Run(line);
+            return last;
+        }
+
+        public IEnumerable<string> Warnings => Log.Where(l => l.StartsWith("[Warning") || l.StartsWith("[Error"));
+
+        private void Keep(object sender, LogEventArgs e) => Log.Add(e.ToString());
+
+        public void Dispose()
+        {
+            if (!Host.Quit) Host.Run("quit");
+            ManualLogSource.Logged -= Keep;
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
