@@ -81,7 +81,7 @@ namespace DemigodPanel.Ui
 
     public static void Armor(StringBuilder sb, Player player, string godKey, string godName, NumberSheet sheet)
     {
-      GodGear gear = GearRules.For(godKey);
+      GodGear gear = Nd.KitCheck.GearOf(godKey);
       if (gear == null) return;
 
       sb.Append("<indent=3%>");
@@ -174,7 +174,7 @@ namespace DemigodPanel.Ui
 
     public static void Weapon(StringBuilder sb, Player player, string godKey, string godName, NumberSheet sheet)
     {
-      GodGear gear = GearRules.For(godKey);
+      GodGear gear = Nd.KitCheck.GearOf(godKey);
       if (gear == null) return;
 
       WeaponProbe probe = Probe(player);
@@ -309,7 +309,7 @@ namespace DemigodPanel.Ui
 
     public static string Ranked(string godKey, NumberSheet sheet, bool noSpeed = false)
     {
-      GodGear gear = GearRules.For(godKey);
+      GodGear gear = Nd.KitCheck.GearOf(godKey);
       if (gear == null) return string.Empty;
 
       GearGuideResult r = GearGuide.For(gear, noSpeed);

@@ -157,7 +157,7 @@ namespace DemigodPanel.Ui
 
         private static string Build(ItemDrop.ItemData item, Player player, string godKey, bool noSpeed)
         {
-            GodGear rules = GearRules.For(godKey);
+            GodGear rules = KitCheck.GearOf(godKey);
             if (rules == null) { return String.Empty; }
             ItemDrop.ItemData.SharedData s = item.m_shared;
             int type = (int)s.m_itemType;

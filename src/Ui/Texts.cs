@@ -105,6 +105,8 @@ namespace DemigodPanel.Ui
         /// </summary>
         public static string Ours(object ndObject, string godKey, string suffix, NumberSheet sheet)
         {
+            // A changed kit reads the text of the god whose shipped kit has this power, or ND's own.
+            if (godKey != null && (godKey = KitCheck.TextGod(ndObject, godKey)) == null) return null;
             var kind = ndObject is DemigodAbility ? "$dgp_ab_" : "$dgp_tr_";
             var type = ndObject.GetType().Name;
             var token = (godKey == null ? null : Find(kind + type + "_" + godKey.ToLowerInvariant() + suffix))
@@ -327,7 +329,7 @@ namespace DemigodPanel.Ui
                 Section(body, "$dgp_weaknesses", sheet.Render(Lore(key, "weaknesses") ?? string.Empty),
                     UiFonts.Glyph('–', "-"), WeaknessHex);
                 // The level line takes the cap too, below the lore's own text.
-                Section(body, "$dgp_level_section", AppendCap(sheet.Render(Lore(key, "level") ?? string.Empty), sheet),
+                Section(body, "$dgp_level_section", AppendCap(sheet.Render(KitText.LevelText(key, Lore(key, "level"), KitCheck.HasClassOf(key)) ?? string.Empty), sheet),
                     dash, IceHex);
             }
             else

@@ -126,6 +126,7 @@ namespace DemigodPanel.Ui
             catch (Exception ex) { Plugin.Log.LogDebug($"Prewarm: {ex.Message}"); }
 
             var gods = new List<GodInfo>();
+            KitCheck.Prepare();
             try { gods.AddRange(NdBridge.Gods()); }
             catch (Exception ex) { Plugin.Log.LogDebug($"Prewarm: {ex.Message}"); }
             foreach (var info in gods)
