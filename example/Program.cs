@@ -1,5 +1,5 @@
 // The example host's start: dotnet run --project example [-- --config DIR] [--script FILE] [--headless]
-//   [--nd-version V] [--no-nd] [--language NAME]. Reads one command a line (see Host.Run) and prints what happens.
+//   [--nd-version V] [--no-nd] [--language NAME] [--pov]. Reads one command a line (see Host.Run) and prints what happens.
 using System;
 using System.IO;
 
@@ -21,6 +21,7 @@ namespace Example
                     case "--nd-version": options.NdVersion = args[++i]; break;
                     case "--no-nd": options.WithoutNd = true; break;
                     case "--language": options.Language = args[++i]; break;
+                    case "--pov": options.Pov = true; break;
                     default: System.Console.Error.WriteLine("Unknown option " + args[i]); return 2;
                 }
             }

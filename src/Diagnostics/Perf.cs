@@ -66,7 +66,8 @@ namespace DemigodPanel.Diagnostics
         {
             _enabled = config.BindConfigInOrder(section, "Enabled", false,
                 "Development only: measures this mod's own code and writes a summary to the log every " +
-                "10 seconds. Leave off in play; off, it loads nothing.");
+                "10 seconds. Leave off in play; off, it loads nothing.",
+                false, false, true);
             // Applies the stored value at bind time, so a harness left enabled starts with the
             // game.
             SetOn(_enabled.Value);

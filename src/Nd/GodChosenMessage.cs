@@ -7,17 +7,17 @@ using NorseDemigods;
 
 namespace DemigodPanel.Nd
 {
-  // ND's GiveDemigodDefaultAbilities shows a tutorial message. While the panel is enabled its text
-  // points at the panel instead, for English and the selected language, remembering what each held
-  // before so it can be put back.
+  // ND's GiveDemigodDefaultAbilities shows a tutorial message, so its text is set in a prefix, before
+  // ND shows it. While the panel is enabled its text points at the panel instead, for English and the
+  // selected language, remembering what each held before so it can be put back.
   [HarmonyPatch]
   internal static class GodChosenMessage
   {
     private const string Token = "tutorial_message";
     private static readonly Guard Hook = new Guard("God chosen message", true, false);
 
-    [HarmonyPostfix, HarmonyPatch(typeof(Demigod), nameof(Demigod.GiveDemigodDefaultAbilities))]
-    private static void AfterAbilities(Demigod __0)
+    [HarmonyPrefix, HarmonyPatch(typeof(Demigod), nameof(Demigod.GiveDemigodDefaultAbilities))]
+    private static void BeforeAbilities(Demigod __0)
     {
       if (__0 == null || GUIManager.IsHeadless() || !Hook.Ready)
         return;

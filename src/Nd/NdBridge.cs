@@ -388,6 +388,9 @@ namespace DemigodPanel.Nd
             error = null;
             ndCalled = false;
             Player me = Player.m_localPlayer;
+            // The roster is rebuilt when a god is sealed or freed, so the god asked for is looked up
+            // again: its Disabled flag is only kept current on the live list.
+            if (god != null) god = Gods().Find(g => g.Key == god.Key) ?? god;
             if (!CanSwitch || god == null || god.Disabled || me == null)
             { error = "$dgp_switch_unavailable"; return false; }
             if (me.IsDead() || me.InAttack() || me.IsTeleporting() || me.InCutscene())

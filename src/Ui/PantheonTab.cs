@@ -174,7 +174,7 @@ namespace DemigodPanel.Ui
                     TextAlignmentOptions.MidlineRight, rowW - 140, 0, 130, RowH - 4, true);
 
                 _rows.Add((god, bg, tag, name, glyph));
-                // Rows are selected on hover rather than on click.
+                // Rows are selected on click.
                 UiKit.Hover(row.gameObject, null, null, () => Select(god));
             }
         }

@@ -307,8 +307,9 @@ namespace DemigodPanel.Ui
 
         public static void SetLabel(Button button, string label)
         {
-            // Only the first Text under the button is relabelled.
-            var text = button.GetComponentInChildren<Text>();
+            // Only the first Text under the button is relabelled, found even while the button is
+            // hidden (the confirm box, the header's Change button on Pantheon).
+            var text = button.GetComponentInChildren<Text>(true);
             if (text != null && text.text != label) text.text = label;
         }
 

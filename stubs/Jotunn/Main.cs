@@ -1,6 +1,6 @@
 // Stand-in for Jotunn's plug-in itself (Jotunn.Main), its NetworkCompatibility attribute, BindConfigInOrder and
 // the global ConfigurationManagerAttributes, written from DemigodPanel's callers: Plugin depends on Main.ModGuid,
-// declares itself NotEnforced, and binds every setting through BindConfigInOrder (Perf too, with the defaults).
+// declares itself NotEnforced, and binds every setting through BindConfigInOrder.
 // The host loads Main through the Chainloader so that Plugin's hard dependency on it is met.
 using System;
 using System.Collections.Generic;

@@ -89,6 +89,13 @@ namespace NorseDemigods
                 copy.Demigod = god;
                 god.Abilities[copy.GetType()] = copy;
             }
+            // Teleport is every god's while it is enabled; no god's list holds it.
+            if (global::NorseDemigods.Abilities.AbilityTeleport.EnableTeleport.Value)
+                god.Abilities[typeof(global::NorseDemigods.Abilities.AbilityTeleport)] = new global::NorseDemigods.Abilities.AbilityTeleport
+                {
+                    AbilityParameters = new DemigodAbility.AbilityParametersStruct { AbilityType = DemigodAbility.AbilityType.TELEPORT },
+                    Demigod = god,
+                };
             foreach (DemigodAttribute t in defaults.DefaultAttributes)
             {
                 var copy = (DemigodAttribute)Activator.CreateInstance(t.GetType());
@@ -98,12 +105,14 @@ namespace NorseDemigods
             return god;
         }
 
-        /// <summary>Hands the god to its owner (hooked by DemigodPanel).</summary>
+        /// <summary>Hands the god to its owner and, for the local player, shows the tutorial (hooked by DemigodPanel).</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GiveDemigodDefaultAbilities(Demigod demigod)
         {
             Gods[demigod.Owner] = demigod;
-            if (demigod.Owner == Player.m_localPlayer) CustomUI.BuildMeters();
+            if (demigod.Owner != Player.m_localPlayer) return;
+            CustomUI.BuildMeters();
+            CustomUI.ShowTutorial(demigod.Owner);
         }
 
         /// <summary>Takes the player's god away (hooked by DemigodPanel).</summary>
@@ -278,8 +287,16 @@ namespace NorseDemigods
 
         public virtual string GetTooltip() => DisplayName;
 
-        public virtual string GetStatusTooltip() =>
-            this is ILevelableAttribute l ? DisplayName + " " + l.AttributeLevel + "/" + l.AttributeMaxLevel : null;
+        /// <summary>The trait as it stands: its level when it has one, then each of its settings; null when it has neither.</summary>
+        public virtual string GetStatusTooltip()
+        {
+            var sb = new StringBuilder();
+            if (this is ILevelableAttribute l) sb.Append(DisplayName).Append(' ').Append(l.AttributeLevel).Append('/').Append(l.AttributeMaxLevel);
+            foreach (FieldInfo f in GetType().GetFields(BindingFlags.Static | BindingFlags.Public))
+                if (f.GetValue(null) is ConfigEntryBase entry)
+                    sb.Append(sb.Length > 0 ? "\n" : string.Empty).Append(DemigodAbility.Words(f.Name, string.Empty)).Append(": ").Append(Convert.ToString(entry.BoxedValue, System.Globalization.CultureInfo.InvariantCulture));
+            return sb.Length > 0 ? sb.ToString() : null;
+        }
     }
 
     public interface ILevelableAttribute

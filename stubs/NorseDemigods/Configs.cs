@@ -2,6 +2,7 @@
 // settings are the rest of this partial class (Roster/ConfigsRoster.cs).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using BepInEx.Configuration;
 using UnityEngine;
 
@@ -63,6 +64,7 @@ namespace NorseDemigods
         /// <summary>Forces the bindings (and the roster's) and follows the disabled list.</summary>
         internal static void Init()
         {
+            Rebind(NorseDemigods.Instance.Config);
             ReadDisabled();
             DisabledDemigods.SettingChanged += (s, e) => ReadDisabled();
         }
@@ -79,6 +81,27 @@ namespace NorseDemigods
             DisabledDemigodsListNames.Clear();
             foreach (string name in DisabledDemigods.Value.Split(','))
                 if (name.Trim().Length > 0) DisabledDemigodsListNames.Add(name.Trim());
+        }
+
+        // host: a game started again in the same process (a new plug-in instance, a new config file) finds the
+        // static entries bound on the last one's file; each is bound again, under its own name, on this one's.
+        private static void Rebind(ConfigFile config)
+        {
+            MethodInfo bind = typeof(ConfigFile).GetMethod(nameof(ConfigFile.Bind),
+                new[] { typeof(ConfigDefinition), Type.MakeGenericMethodParameter(0), typeof(ConfigDescription) });
+            ConfigEntryBase Again(ConfigEntryBase e) => e.ConfigFile == config ? e
+                : (ConfigEntryBase)bind.MakeGenericMethod(e.SettingType).Invoke(config, new[] { e.Definition, e.DefaultValue, e.Description });
+            foreach (Type type in typeof(Configs).Assembly.GetTypes())
+            {
+                if (type.Namespace == null || !type.Namespace.StartsWith("NorseDemigods") || type.ContainsGenericParameters) continue;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    object value = field.IsLiteral ? null : field.GetValue(null);
+                    if (value is ConfigEntryBase entry && !field.IsInitOnly) field.SetValue(null, Again(entry));
+                    else if (value is List<ConfigEntry<int>> list)
+                        for (int i = 0; i < list.Count; i++) list[i] = (ConfigEntry<int>)Again(list[i]);
+                }
+            }
         }
 
         private static List<ConfigEntry<int>> BindCaps(params int[] caps)

@@ -1,10 +1,12 @@
 // Stand-in for Norse Demigods' HUD: its runestone menu (god picker) and its meter boxes, written from
-// DemigodPanel's callers; bare RectTransforms and Buttons, no art.
+// DemigodPanel's callers; bare RectTransforms and Buttons, no art; a meter box reads as a line of text.
+using System;
 using System.Collections.Generic;
 using BepInEx.Configuration;
 using Jotunn.Managers;
 using NorseDemigods.Abilities;
 using NorseDemigods.Gui;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -124,6 +126,9 @@ namespace NorseDemigods
                     if (pair.Key != typeof(Attributes.AttributeInfusedAbilities)) { pair.Value.Demigod = god; god.DynamicAttributes[pair.Key] = pair.Value; }
 
             if (old != null) Progress.LoseLevels(skill, level, Configs.LevelsLostWhenSwitchingDemigod.Value);
+            // The god's effect carries the god's name: the old god's goes, its energy carries over.
+            int carried = Helper.TryGetDemigodStatusEffect(player, out SE_Demigod was) ? was.Energy : 0;
+            if (was != null) player.GetSEMan().RemoveStatusEffect(was);
             if (!Helper.TryGetDemigodStatusEffect(player, out SE_Demigod energy))
             {
                 var se = ScriptableObject.CreateInstance<SE_Demigod>();
@@ -133,10 +138,9 @@ namespace NorseDemigods
                 player.GetSEMan().AddStatusEffect(se);
                 Helper.TryGetDemigodStatusEffect(player, out energy);
             }
-            if (energy != null) energy.Energy = old == null ? SE_Demigod.GetMaxEnergy(player) : System.Math.Min(energy.Energy, SE_Demigod.GetMaxEnergy(player));
+            if (energy != null) energy.Energy = old == null ? SE_Demigod.GetMaxEnergy(player) : System.Math.Min(carried, SE_Demigod.GetMaxEnergy(player));
 
             Demigod.GiveDemigodDefaultAbilities(god);
-            if (player == Player.m_localPlayer) ShowTutorial(player);
 
             if (Configs.RunestoneConsumable.Value)
             {
@@ -147,14 +151,15 @@ namespace NorseDemigods
             RunestoneMenuClose();
         }
 
-        // The tutorial text as it stands after the hand-over: on screen, and as the raven's "NorseDemigods" hint.
-        private static void ShowTutorial(Player player)
+        // Shown while the god is handed over: the tutorial text on screen, and the raven's "NorseDemigods" hint
+        // (a text of its own, added the first time).
+        internal static void ShowTutorial(Player player)
         {
-            string text = NorseDemigods.Localization.TryTranslate("$tutorial_message");
-            player.Message(MessageHud.MessageType.Center, text);
+            player.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$tutorial_message"));
             if (Tutorial.instance == null) return;
             if (!Tutorial.instance.m_texts.Exists(t => t.m_name == NorseDemigods.Guid))
-                Tutorial.instance.m_texts.Add(new Tutorial.TutorialText { m_name = NorseDemigods.Guid, m_topic = "Demigods", m_text = text });
+                Tutorial.instance.m_texts.Add(new Tutorial.TutorialText { m_name = NorseDemigods.Guid, m_topic = "Demigods",
+                                                                         m_text = NorseDemigods.Localization.TryTranslate("$tutorial_hugin") });
             Tutorial.instance.ShowText(NorseDemigods.Guid, false);
         }
 
@@ -178,19 +183,25 @@ namespace NorseDemigods
                 if (pet != null) pet.anchoredPosition = PetHealthMeterPosition.Value;
         }
 
-        /// <summary>Per frame: the energy box while the player is a demigod, a pet box while that companion lives.</summary>
+        /// <summary>Per frame: the energy box while the player is a demigod, a pet box while that companion lives; each with its reading.</summary>
         internal static void UpdateMeters(Player player)
         {
-            Show(EnergyMeterRect, Helper.TryGetDemigod(player, out Demigod _));
+            Show(EnergyMeterRect, Helper.TryGetDemigodStatusEffect(player, out SE_Demigod energy),
+                () => "Energy: " + energy.Energy + " / " + SE_Demigod.GetMaxEnergy(player));
             Show(MinionMeterRect, Helper.TryGetDemigodAbility(player, out AbilityMinions minions)
-                                  && (minions.GetActiveSkeletons() > 0 || minions.ghostCharacter != null));
-            Show(NeckMeterRect, Helper.TryGetDemigodAbility(player, out AbilityNeck necks) && necks.AnyAliveNecks());
-            Show(WolfMeterRect, Helper.TryGetDemigodAbility(player, out AbilityWolf wolf) && wolf.IsActive && wolf.WolfCharacter != null);
+                                  && (minions.GetActiveSkeletons() > 0 || minions.ghostCharacter != null),
+                () => "Skeletons: " + minions.GetActiveSkeletons() + " / " + minions.GetMaxSkeletons());
+            Show(NeckMeterRect, Helper.TryGetDemigodAbility(player, out AbilityNeck necks) && necks.AnyAliveNecks(),
+                () => "Necks: " + necks.GetActiveNecks() + " / " + necks.GetMaxNecks());
+            Show(WolfMeterRect, Helper.TryGetDemigodAbility(player, out AbilityWolf wolf) && wolf.IsActive && wolf.WolfCharacter != null,
+                () => "Wolf: " + Mathf.CeilToInt(wolf.WolfCharacter.GetHealthPercentage() * 100f) + "%");
         }
 
-        private static void Show(RectTransform rt, bool on)
+        private static void Show(RectTransform rt, bool on, Func<string> reading)
         {
-            if (rt != null && rt.gameObject.activeSelf != on) rt.gameObject.SetActive(on);
+            if (rt == null) return;
+            if (rt.gameObject.activeSelf != on) rt.gameObject.SetActive(on);
+            if (on) (rt.GetComponent<TextMeshProUGUI>() ?? rt.gameObject.AddComponent<TextMeshProUGUI>()).text = reading();
         }
     }
 }

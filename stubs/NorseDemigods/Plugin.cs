@@ -70,7 +70,21 @@ namespace NorseDemigods
             CustomUI.UpdateMeters(me);
             if (Helper.TryGetDemigod(me, out Demigod god) && !me.IsDead() && !CustomUI.MenuOpen)
                 foreach (DemigodAbility ability in new List<DemigodAbility>(god.Abilities.Values))
-                    if (Pressed(ability.Hotkey)) ability.TryCast();
+                    if (Pressed(Key(ability, ZInput.GetButton("Block")))) ability.TryCast();
+        }
+
+        // With Ability C or D unbound, blocking and pressing A or B casts C or D instead of A or B.
+        private static KeyboardShortcut Key(DemigodAbility ability, bool blocking)
+        {
+            bool noC = Configs.HotkeyAbilityC.Value.MainKey == KeyCode.None, noD = Configs.HotkeyAbilityD.Value.MainKey == KeyCode.None;
+            switch (ability.AbilityParameters.AbilityType)
+            {
+                case DemigodAbility.AbilityType.QUICK_ACTIVE: return blocking && noC ? KeyboardShortcut.Empty : ability.Hotkey;
+                case DemigodAbility.AbilityType.DEMIGOD_SPECIAL: return blocking && noD ? KeyboardShortcut.Empty : ability.Hotkey;
+                case DemigodAbility.AbilityType.QUICK_COMBO: return noC ? (blocking ? Configs.HotkeyAbilityA.Value : KeyboardShortcut.Empty) : ability.Hotkey;
+                case DemigodAbility.AbilityType.DEMIGOD_SPECIAL_COMBO: return noD ? (blocking ? Configs.HotkeyAbilityB.Value : KeyboardShortcut.Empty) : ability.Hotkey;
+                default: return ability.Hotkey;
+            }
         }
 
         private static bool Pressed(KeyboardShortcut key)

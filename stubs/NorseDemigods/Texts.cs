@@ -20,6 +20,7 @@ namespace NorseDemigods.Util
                 if (god.InfusionItem != null) Add("item_" + god.InfusionItem.ToLowerInvariant(), god.InfusionItemName ?? god.InfusionItem);
             }
             Add("tutorial_message", "You are a demigod now. Your abilities answer to your hotkeys.");
+            Add("tutorial_hugin", "A god walks with you now. Each power answers to a hotkey set in Norse Demigods' settings.");
             Add("item_demigodrunestone", "Demigod Runestone");
             Add("item_infusedliquidfrost", "Infused Liquid Frost");
             Add("item_infusedmorgenheart", "Infused Morgen Heart");

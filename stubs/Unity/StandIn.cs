@@ -51,14 +51,15 @@ namespace UnityEngine
         // host: the screen size in pixels (default 1920 x 1080).
         public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
 
-        // host: a fresh engine for the next test: every object destroyed without messages, clocks at zero.
+        // host: a fresh engine for the next test: every object of the scene destroyed without messages. The clocks,
+        // the frame count and the assets (textures, sprites, ...) go on, as they do in one process: the mods'
+        // statics outlive a game and hold their values.
         public static void Reset()
         {
-            foreach (Object o in Object.Live.ToArray()) o.MarkDestroyed();
+            foreach (Object o in Object.Live.ToArray()) if (o is GameObject || o is Component) o.MarkDestroyed();
             GameObject.Roots.Clear();
             Coroutine.Clear();
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0f;
-            Time.frameCount = 0;
+            Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             SetScreenSize(1920, 1080);
             SceneManagement.SceneManager.Active = default;

@@ -12,13 +12,15 @@ public class Hud : MonoBehaviour
     public static Hud instance;
     public GameObject m_rootObject;
 
-    // A screen-sized canvas with the HUD root stretched over it.
+    // A screen-sized canvas with the HUD root stretched over it; as an overlay canvas, one unit is a screen point.
     private void Awake()
     {
         instance = this;
         if (m_rootObject != null) return;
         var canvas = new GameObject("HudCanvas", typeof(RectTransform), typeof(Canvas));
-        ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        var screen = (RectTransform)canvas.transform;
+        screen.anchorMin = screen.anchorMax = screen.pivot = Vector2.zero;
+        screen.sizeDelta = new Vector2(Screen.width, Screen.height);
         canvas.transform.SetParent(transform, false);
         m_rootObject = new GameObject("hudroot", typeof(RectTransform));
         var root = (RectTransform)m_rootObject.transform;
@@ -26,6 +28,40 @@ public class Hud : MonoBehaviour
         root.anchorMin = Vector2.zero;
         root.anchorMax = Vector2.one;
         root.sizeDelta = Vector2.zero;
+    }
+
+    private readonly List<GameObject> m_statusEffects = new List<GameObject>();
+
+    // The local player's status effects down the top right, as the game lists them: icon, name and the
+    // seconds left; a hidden one, or one without an icon, is left out. Drawn after the frame's updates.
+    private void LateUpdate()
+    {
+        var shown = new List<StatusEffect>();
+        if (Player.m_localPlayer != null)
+            foreach (StatusEffect se in Player.m_localPlayer.GetSEMan().GetStatusEffects())
+                if (se != null && !se.m_hidden && se.m_icon != null) shown.Add(se);
+        while (m_statusEffects.Count < shown.Count)
+        {
+            var element = new GameObject("StatusEffect", typeof(RectTransform));
+            var rt = (RectTransform)element.transform;
+            rt.SetParent(m_rootObject.transform, false);
+            rt.anchorMin = rt.anchorMax = rt.pivot = Vector2.one;
+            rt.sizeDelta = new Vector2(160f, 32f);
+            rt.anchoredPosition = new Vector2(-16f, -16f - 36f * m_statusEffects.Count);
+            new GameObject("Icon", typeof(RectTransform), typeof(Image)).transform.SetParent(rt, false);
+            new GameObject("Name", typeof(RectTransform), typeof(TextMeshProUGUI)).transform.SetParent(rt, false);
+            m_statusEffects.Add(element);
+        }
+        for (int i = 0; i < m_statusEffects.Count; i++)
+        {
+            GameObject element = m_statusEffects[i];
+            element.SetActive(i < shown.Count);
+            if (i >= shown.Count) continue;
+            StatusEffect se = shown[i];
+            element.transform.GetChild(0).GetComponent<Image>().sprite = se.m_icon;
+            element.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = Localization.instance.Localize(se.m_name)
+                + (se.m_ttl > 0f ? " " + Mathf.CeilToInt(se.GetRemaningTime()) + "s" : "");
+        }
     }
 }
 

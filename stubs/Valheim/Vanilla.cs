@@ -67,7 +67,16 @@ internal static class Vanilla
         { "inventory_resistant", "Resistant" }, { "inventory_slightlyresistant", "Slightly resistant" },
         { "inventory_weak", "Weak" }, { "inventory_veryweak", "Very weak" }, { "inventory_slightlyweak", "Slightly weak" },
         { "button_mouse0", "Left mouse button" }, { "button_mouse1", "Right mouse button" }, { "button_mouse2", "Middle mouse button" },
-        { "piece_workbench", "Workbench" }, { "piece_forge", "Forge" },
+        { "piece_workbench", "Workbench" }, { "piece_forge", "Forge" }, { "piece_cauldron", "Cauldron" },
+        { "enemy_troll", "Troll" },
+        // the materials Norse Demigods' recipes ask for
+        { "item_stone", "Stone" }, { "item_resin", "Resin" }, { "item_freezegland", "Freeze gland" },
+        { "item_crystal", "Crystal" }, { "item_morgenheart", "Morgen heart" }, { "item_eitr", "Refined eitr" },
+        { "item_iron", "Iron" }, { "item_coal", "Coal" }, { "item_honey", "Honey" }, { "item_dandelion", "Dandelion" },
+        { "item_wolfclaw", "Wolf claw" }, { "item_wolffang", "Wolf fang" }, { "item_ancientseed", "Ancient seed" },
+        { "item_thistle", "Thistle" }, { "item_bonefragments", "Bone fragments" }, { "item_ectoplasm", "Ectoplasm" },
+        { "item_dragontear", "Dragon tear" }, { "item_feathers", "Feathers" }, { "item_serpentscale", "Serpent scale" },
+        { "item_surtlingcore", "Surtling core" }, { "item_hardantler", "Hard antler" },
     };
 
     /// <summary>The game's English table, keys without the '$'.</summary>

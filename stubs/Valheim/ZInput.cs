@@ -44,6 +44,9 @@ public class ZInput
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => s_down.Contains(key);
     public static bool GetKey(KeyCode key, bool logWarning = true) => s_held.Contains(key);
 
+    /// <summary>Whether the key bound to the named button (e.g. "Block") is held.</summary>
+    public static bool GetButton(string name) => instance.m_buttons.TryGetValue(name, out KeyCode key) && s_held.Contains(key);
+
     // host: binds a named button (e.g. "SecondaryAttack") to a key.
     public void Setbutton(string name, KeyCode key) => m_buttons[name] = key;
 
