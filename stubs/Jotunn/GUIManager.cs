@@ -13,8 +13,6 @@ namespace Jotunn.Managers
 {
     public class GUIManager
     {
-        private static int _inputBlocks;
-
         static GUIManager() => SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name == "start" || scene.name == "main") CreateCustomGUI();
@@ -32,9 +30,6 @@ namespace Jotunn.Managers
 
         /// <summary>The custom GUI layer in front of the game's own, as large as the screen.</summary>
         public static GameObject CustomGUIFront { get; private set; }
-
-        /// <summary>host: true while anything holds the game's input blocked.</summary>
-        public static bool InputBlocked => _inputBlocks > 0;
 
         public Font AveriaSerif { get; private set; }
         public Font AveriaSerifBold { get; private set; }
@@ -70,8 +65,8 @@ namespace Jotunn.Managers
             }
         }
 
-        /// <summary>Counts blocks and releases: the game's input stays blocked until every block is released.</summary>
-        public static void BlockInput(bool block) => _inputBlocks = Math.Max(0, _inputBlocks + (block ? 1 : -1));
+        /// <summary>Nothing here reads the game's input through Jotunn, so a block changes nothing.</summary>
+        public static void BlockInput(bool block) { }
 
         /// <summary>A loaded sprite by name, or null.</summary>
         public Sprite GetSprite(string spriteName) =>

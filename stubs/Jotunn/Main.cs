@@ -37,14 +37,7 @@ namespace Jotunn.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
-        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
-        {
-            EnforceModOnClients = enforceModOnClients;
-            EnforceSameVersion = enforceSameVersion;
-        }
-
-        public CompatibilityLevel EnforceModOnClients { get; }
-        public VersionStrictness EnforceSameVersion { get; }
+        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion) { }
     }
 }
 
@@ -52,14 +45,13 @@ namespace Jotunn.Extensions
 {
     public static class ConfigFileExtensions
     {
-        // Per file: the sections bound with sectionOrder, in first-bind order, and the settings bound per section.
+        // Per file: the sections bound with sectionOrder, in first-bind order.
         private static readonly Dictionary<string, List<string>> OrderedSections = new();
-        private static readonly Dictionary<(string File, string Section), int> SettingCounts = new();
 
         /// <summary>
         /// Binds a setting for the Configuration Manager: sectionOrder prefixes the section with its number
-        /// ("1 - Section") in this file, settingOrder lists the settings in bind order, synced marks it admin-only
-        /// and says so in the description.
+        /// ("1 - Section") in this file, synced says so in the description. No Configuration Manager runs here, so
+        /// settingOrder and customDrawer change nothing.
         /// </summary>
         public static ConfigEntry<T> BindConfigInOrder<T>(this ConfigFile config, string section, string key, T defaultValue,
             string description, bool synced = true, bool sectionOrder = true, bool settingOrder = true,
@@ -75,13 +67,6 @@ namespace Jotunn.Extensions
                     if (!sections.Contains(section)) sections.Add(section);
                     section = $"{sections.IndexOf(section) + 1} - {section}";
                 }
-
-                configAttributes ??= new ConfigurationManagerAttributes();
-                configAttributes.IsAdminOnly = synced;
-                configAttributes.CustomDrawer = customDrawer;
-                SettingCounts.TryGetValue((config.ConfigFilePath, section), out int bound);
-                SettingCounts[(config.ConfigFilePath, section)] = bound + 1;
-                configAttributes.Order = settingOrder ? -bound : 0;
             }
 
             description += synced ? " [Synced with Server]" : " [Not Synced with Server]";
@@ -94,7 +79,4 @@ namespace Jotunn.Extensions
 public sealed class ConfigurationManagerAttributes
 {
     public bool? IsAdvanced;
-    public bool? IsAdminOnly;
-    public int? Order;
-    public Action<ConfigEntryBase> CustomDrawer;
 }

@@ -26,9 +26,6 @@ namespace Jotunn.Managers
 
         public static CommandManager Instance { get; } = new CommandManager();
 
-        /// <summary>host: the registered commands.</summary>
-        public IReadOnlyList<ConsoleCommand> CustomCommands => _commands;
-
         public void AddConsoleCommand(ConsoleCommand cmd)
         {
             if (cmd == null) throw new ArgumentNullException(nameof(cmd));

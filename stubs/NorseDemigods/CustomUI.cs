@@ -158,7 +158,7 @@ namespace NorseDemigods
             player.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$tutorial_message"));
             if (Tutorial.instance == null) return;
             if (!Tutorial.instance.m_texts.Exists(t => t.m_name == NorseDemigods.Guid))
-                Tutorial.instance.m_texts.Add(new Tutorial.TutorialText { m_name = NorseDemigods.Guid, m_topic = "Demigods",
+                Tutorial.instance.m_texts.Add(new Tutorial.TutorialText { m_name = NorseDemigods.Guid,
                                                                          m_text = NorseDemigods.Localization.TryTranslate("$tutorial_hugin") });
             Tutorial.instance.ShowText(NorseDemigods.Guid, false);
         }

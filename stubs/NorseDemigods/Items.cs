@@ -43,7 +43,6 @@ namespace NorseDemigods
             var recipe = ScriptableObject.CreateInstance<Recipe>();
             recipe.name = "Recipe_" + prefab;
             recipe.m_item = item;
-            recipe.m_amount = 1;
             recipe.m_enabled = true;
             recipe.m_minStationLevel = stationLevel;
             if (station != null)

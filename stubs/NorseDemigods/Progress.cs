@@ -14,7 +14,7 @@ namespace NorseDemigods
         internal static Skills.SkillType Register()
         {
             var type = (Skills.SkillType)Math.Abs("NorseDemigods.SkillDemigod".GetStableHashCode());
-            SkillDef = new Skills.SkillDef { m_skill = type, m_increseStep = 1f, m_description = "$skill_demigod",
+            SkillDef = new Skills.SkillDef { m_skill = type, m_increseStep = 1f,
                                              m_icon = Helper.Sprite(Resources.IconSkillDemigod) };
             return type;
         }

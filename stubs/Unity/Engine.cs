@@ -24,8 +24,6 @@ namespace UnityEngine
             return s_cache[(type, message)] = found;
         }
 
-        internal static bool Has(Object target, string message) => Find(target.GetType(), message) != null;
-
         internal static void Send(Object target, string message)
         {
             MethodInfo m = Find(target.GetType(), message);
@@ -106,12 +104,6 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float Seconds;
-        public WaitForSeconds(float seconds) { Seconds = seconds; }
-    }
-
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float _until;
@@ -126,7 +118,6 @@ namespace UnityEngine
         IEnumerator _routine;
         object _wait;
         int _frame;
-        float _until;
         internal bool Done;
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
@@ -144,13 +135,11 @@ namespace UnityEngine
             catch (Exception e) { Done = true; StandIn.Report(e); return; }
             _wait = _routine.Current;
             if (_wait is IEnumerator nested && !(_wait is CustomYieldInstruction)) _wait = Owner.StartCoroutine(nested);
-            if (_wait is WaitForSeconds w) _until = Time.time + w.Seconds;
         }
 
         bool Ready() => _wait switch
         {
             Coroutine c => c.Done,
-            WaitForSeconds _ => Time.time >= _until && Time.frameCount > _frame,
             CustomYieldInstruction y => !y.keepWaiting,
             _ => Time.frameCount > _frame,
         };
@@ -205,7 +194,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {

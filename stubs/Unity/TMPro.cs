@@ -9,14 +9,13 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3 }
+    [Flags] public enum FontStyles { Normal = 0, Bold = 1 }
+    public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
+    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1 }
 
     public enum TextAlignmentOptions
     {
-        TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
+        TopLeft = 257, Top = 258, Center = 514, MidlineRight = 4100,
     }
 
     public struct TMP_LinkInfo
@@ -27,7 +26,6 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
     }
 
@@ -51,7 +49,7 @@ namespace TMPro
             TMP_LinkInfo[] links = !_richText ? new TMP_LinkInfo[0] : s_link.Matches(_text).Cast<Match>()
                 .Select(m => new TMP_LinkInfo { Id = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value})
                 .ToArray();
-            textInfo = new TMP_TextInfo { linkInfo = links, linkCount = links.Length };
+            textInfo = new TMP_TextInfo { linkInfo = links };
         }
 
         public TMP_FontAsset font { get; set; }

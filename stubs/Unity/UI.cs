@@ -29,9 +29,9 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum Origin360 { Bottom, Right, Top, Left }
+        public enum Type { Simple, Sliced, Filled = 3 }
+        public enum FillMethod { Horizontal, Radial360 = 4 }
+        public enum Origin360 { Bottom, Top = 2 }
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
@@ -88,7 +88,7 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight, BottomToTop = 2 }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
     }
@@ -104,12 +104,11 @@ namespace UnityEngine.UI
     public class ScrollRect : MonoBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        public enum ScrollbarVisibility { Permanent, AutoHide }
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1f;
         public Scrollbar verticalScrollbar { get; set; }

@@ -1,9 +1,7 @@
-// Stand-in for Unity's value types (Vector2/3/4, Rect, Color, Color32), Mathf, ColorUtility and JsonUtility,
+// Stand-in for Unity's value types (Vector2/3/4, Rect, Color, Color32), Mathf and ColorUtility,
 // written from DemigodPanel's callers; renders nothing.
 using System;
 using System.Globalization;
-using System.Reflection;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -17,10 +15,7 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
@@ -37,19 +32,13 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
-        public float sqrMagnitude => x * x + y * y + z * z;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public bool Equals(Vector3 o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z);
         public override bool Equals(object o) => o is Vector3 v && Equals(v);
@@ -80,7 +69,6 @@ namespace UnityEngine
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Vector2 size => new Vector2(width, height);
         public Vector2 min => new Vector2(x, y);
-        public Vector2 max => new Vector2(x + width, y + height);
         public float xMin => x;
         public float yMin => y;
         public float xMax => x + width;
@@ -131,7 +119,6 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Epsilon = float.Epsilon;
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int v) => Math.Abs(v);
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -155,51 +142,5 @@ namespace UnityEngine
         public static string ToHtmlStringRGB(Color c) =>
             string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}", To(c.r), To(c.g), To(c.b));
         static int To(float f) => Mathf.Clamp(Mathf.RoundToInt(f * 255f), 0, 255);
-    }
-
-    // Reads and writes the public fields of plain values as flat JSON ({"x":0.0,"y":75.0}), as BepInEx stores Vector2.
-    public static class JsonUtility
-    {
-        public static string ToJson(object obj)
-        {
-            if (obj == null) return "";
-            var sb = new StringBuilder("{");
-            foreach (FieldInfo f in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (sb.Length > 1) sb.Append(',');
-                object v = f.GetValue(obj);
-                sb.Append('"').Append(f.Name).Append("\":");
-                if (v is float fl) sb.Append(Num(fl));
-                else if (v is double d) sb.Append(d.ToString("R", CultureInfo.InvariantCulture));
-                else if (v is bool bo) sb.Append(bo ? "true" : "false");
-                else if (v is string s) sb.Append('"').Append(s.Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"');
-                else sb.Append(Convert.ToString(v, CultureInfo.InvariantCulture));
-            }
-            return sb.Append('}').ToString();
-        }
-
-        static string Num(float f)
-        {
-            string s = f.ToString("R", CultureInfo.InvariantCulture);
-            return s.IndexOf('.') < 0 && s.IndexOf('E') < 0 ? s + ".0" : s;
-        }
-
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
-        {
-            object obj = Activator.CreateInstance(type);
-            string body = (json ?? "").Trim().TrimStart('{').TrimEnd('}');
-            foreach (string pair in body.Split(','))
-            {
-                int colon = pair.IndexOf(':');
-                if (colon < 0) continue;
-                string key = pair.Substring(0, colon).Trim().Trim('"');
-                string val = pair.Substring(colon + 1).Trim().Trim('"');
-                FieldInfo f = type.GetField(key, BindingFlags.Public | BindingFlags.Instance);
-                if (f != null) f.SetValue(obj, Convert.ChangeType(val, f.FieldType, CultureInfo.InvariantCulture));
-            }
-            return obj;
-        }
     }
 }

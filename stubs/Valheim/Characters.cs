@@ -50,8 +50,6 @@ public class Character : MonoBehaviour
 
     protected virtual void ApplyArmorDamageMods(ref HitData.DamageModifiers mods) { }
 
-    public virtual void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
-
     // Status effects run down with the frames.
     private void Update() => GetSEMan().Update(Time.deltaTime);
 }
@@ -108,7 +106,6 @@ public class Humanoid : Character
                 if (m_leftItem != null && m_leftItem.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Shield) UnequipItem(m_leftItem);
                 m_rightItem = item; break;
         }
-        item.m_equipped = true;
         UpdateSetEffects();
         return true;
     }
@@ -123,7 +120,6 @@ public class Humanoid : Character
         if (m_legItem == item) m_legItem = null;
         if (m_shoulderItem == item) m_shoulderItem = null;
         if (m_utilityItem == item) m_utilityItem = null;
-        item.m_equipped = false;
         UpdateSetEffects();
     }
 
@@ -190,7 +186,7 @@ public class Player : Humanoid
     /// <summary>Building: a tool with build pieces in the right hand.</summary>
     public bool InPlaceMode() => m_rightItem != null && m_rightItem.m_shared.m_buildPieces != null;
 
-    public override void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) =>
+    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) =>
         m_messages.Add(msg);
 }
 

@@ -155,7 +155,7 @@ public class Chat : MonoBehaviour
 
 public class MessageHud : MonoBehaviour
 {
-    public enum MessageType { TopLeft = 1, Center = 2 }
+    public enum MessageType { Center = 2 }
 }
 
 public class Tutorial : MonoBehaviour
@@ -165,7 +165,6 @@ public class Tutorial : MonoBehaviour
     public class TutorialText
     {
         public string m_name = "";
-        public string m_topic = "";
         public string m_text = "";
     }
 

@@ -15,10 +15,9 @@ public class ItemDrop : MonoBehaviour
         // The game's numbering.
         public enum ItemType
         {
-            None = 0, Material = 1, Consumable = 2, OneHandedWeapon = 3, Bow = 4, Shield = 5, Helmet = 6, Chest = 7,
-            Ammo = 9, Customization = 10, Legs = 11, Hands = 12, Trophy = 13, TwoHandedWeapon = 14, Torch = 15,
-            Misc = 16, Shoulder = 17, Utility = 18, Tool = 19, Attach_Atgeir = 20, Fish = 21, TwoHandedWeaponLeft = 22,
-            AmmoNonEquipable = 23, Trinket = 24
+            None = 0, Consumable = 2, OneHandedWeapon = 3, Bow = 4, Shield = 5, Helmet = 6, Chest = 7, Legs = 11,
+            Trophy = 13, TwoHandedWeapon = 14, Torch = 15, Misc = 16, Shoulder = 17, Utility = 18, Tool = 19,
+            TwoHandedWeaponLeft = 22
         }
 
         public class SharedData
@@ -35,7 +34,6 @@ public class ItemDrop : MonoBehaviour
             public Skills.SkillType m_skillType;
             public HitData.DamageTypes m_damages;
             public List<HitData.DamageModPair> m_damageModifiers = new List<HitData.DamageModPair>();
-            public string m_setName = "";
             public int m_setSize;
             public StatusEffect m_setStatusEffect;
             public StatusEffect m_consumeStatusEffect;
@@ -45,9 +43,6 @@ public class ItemDrop : MonoBehaviour
         public int m_stack = 1;
         public int m_quality = 1;
         public int m_variant;
-        public long m_crafterID;
-        public string m_crafterName = "";
-        public bool m_equipped;
         public GameObject m_dropPrefab;
         public SharedData m_shared = new SharedData();   // one per item kind, shared by every copy
 
@@ -94,13 +89,11 @@ public class PieceTable : MonoBehaviour { }
 
 public class Inventory
 {
-    public string m_name;
     public int m_width, m_height;
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
 
     public Inventory(string name, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }
@@ -128,9 +121,6 @@ public class Inventory
         item.m_stack = Mathf.Min(stack, item.m_shared.m_maxStackSize);
         item.m_quality = quality;
         item.m_variant = variant;
-        item.m_crafterID = crafterID;
-        item.m_crafterName = crafterName;
-        item.m_equipped = false;
         item.m_dropPrefab = prefab;
         m_inventory.Add(item);
         return item;

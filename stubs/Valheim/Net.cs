@@ -1,6 +1,5 @@
 // Stand-in for Valheim's network layer (ZNet, ZRoutedRpc, ZDOMan, ZDO, ZNetView, ZDOVars), written from
-// DemigodPanel's callers; nothing is sent: a ZDO is a local key/value store, the counters are the host's.
-using System.Collections.Generic;
+// DemigodPanel's callers; nothing is sent: a ZDO holds no values, the counters are the host's.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -27,16 +26,13 @@ public class ZDOMan
     public static ZDOMan instance;
     public uint m_nextUid = 1;   // the id the next ZDO gets
 
-    public ZDO CreateNewZDO() => new ZDO { m_uid = m_nextUid++ };
+    public ZDO CreateNewZDO() { m_nextUid++; return new ZDO(); }
 }
 
+// Nothing here sets a value on a ZDO (no companion is renamed), so every read gives its default.
 public class ZDO
 {
-    public uint m_uid;
-    private readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
-
-    public void Set(int hash, string value) => m_strings[hash] = value;
-    public string GetString(int hash, string defaultValue = "") => m_strings.TryGetValue(hash, out string value) ? value : defaultValue;
+    public string GetString(int hash, string defaultValue = "") => defaultValue;
 }
 
 public class ZNetView : MonoBehaviour

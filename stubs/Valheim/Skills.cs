@@ -16,7 +16,6 @@ public class Skills
     {
         public SkillType m_skill = SkillType.Swords;
         public Sprite m_icon;
-        public string m_description = "";
         public float m_increseStep = 1f;
     }
 
@@ -49,7 +48,7 @@ public class Skills
     public Skills()
     {
         for (SkillType t = SkillType.Swords; t <= SkillType.Crossbows; t++)
-            m_skills.Add(new SkillDef { m_skill = t, m_icon = Vanilla.Icon("skill_" + t), m_description = "$skill_" + t.ToString().ToLowerInvariant() });
+            m_skills.Add(new SkillDef { m_skill = t, m_icon = Vanilla.Icon("skill_" + t) });
     }
 
     public SkillDef GetSkillDef(SkillType type) => m_skills.Find(d => d.m_skill == type);
@@ -71,7 +70,6 @@ public class StatusEffect : ScriptableObject
     public bool m_hidden;
     public float m_ttl;                  // 0 = lasts until removed
     public float m_time;
-    public Character m_character;
     // What it does while on: damage modifiers and a bonus to one skill's level.
     public List<HitData.DamageModPair> m_mods = new List<HitData.DamageModPair>();
     public Skills.SkillType m_skillLevel;
@@ -82,7 +80,7 @@ public class StatusEffect : ScriptableObject
 
     public float GetRemaningTime() => m_ttl - m_time;
 
-    public virtual void Setup(Character character) { m_character = character; }
+    public virtual void Setup(Character character) { }
     public virtual void UpdateStatusEffect(float dt) { m_time += dt; }
     public virtual bool IsDone() => m_ttl > 0f && m_time >= m_ttl;
     public virtual void ResetTime() { m_time = 0f; }
@@ -183,7 +181,7 @@ public class HitData
     // Normal must stay 0: a fresh DamageModifiers means "no resistances".
     public enum DamageModifier
     {
-        Normal = 0, Resistant = 1, Weak = 2, Immune = 3, Ignore = 4, VeryResistant = 5, VeryWeak = 6,
+        Normal = 0, Resistant = 1, Weak = 2, Immune = 3, VeryResistant = 5, VeryWeak = 6,
         SlightlyResistant = 7, SlightlyWeak = 8
     }
 
@@ -195,7 +193,7 @@ public class HitData
 
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_blunt, m_slash, m_pierce, m_fire, m_frost, m_lightning, m_poison, m_spirit;
 
         public float GetTotalBlockableDamage() =>
             m_blunt + m_slash + m_pierce + m_fire + m_frost + m_lightning + m_poison + m_spirit;

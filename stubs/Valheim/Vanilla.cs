@@ -150,7 +150,6 @@ internal static class Vanilla
     private static void Set(ItemDrop.ItemData.SharedData shared, string name, StatusEffect effect)
     {
         shared.m_armor = 10f;
-        shared.m_setName = name;
         shared.m_setSize = 3;
         shared.m_setStatusEffect = effect;
     }

@@ -47,9 +47,6 @@ public class ZInput
     /// <summary>Whether the key bound to the named button (e.g. "Block") is held.</summary>
     public static bool GetButton(string name) => instance.m_buttons.TryGetValue(name, out KeyCode key) && s_held.Contains(key);
 
-    // host: binds a named button (e.g. "SecondaryAttack") to a key.
-    public void Setbutton(string name, KeyCode key) => m_buttons[name] = key;
-
     /// <summary>The bound key as shown: "$button_mouseN" for mouse buttons, else the key's name.</summary>
     public string GetBoundKeyString(string name, bool emptyStringOnMissing = false)
     {

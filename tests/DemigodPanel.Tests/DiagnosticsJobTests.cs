@@ -1,6 +1,6 @@
+using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using DemigodPanel.Diagnostics;
 using UnityEngine;
 using Xunit;
@@ -39,8 +39,8 @@ namespace DemigodPanel.Tests
             using var game = new Session(prepare: dir => System.IO.File.WriteAllText(
                 System.IO.Path.Combine(dir, Plugin.Guid + ".cfg"), "[06 - Diagnostics]\nEnabled = true\n"));
             game.Run("frames 2");
-            long start = Perf.Begin(), mem = Perf.BeginMem();
-            Thread.Sleep(3);
+            // A UI event of ours that took 10 ms: its start is set back rather than the thread put to sleep.
+            long start = Perf.Begin() - Stopwatch.Frequency / 100, mem = Perf.BeginMem();
             Perf.End(Perf.Scope.UiEvent, start, mem);
             game.Run("frames 1");
             Assert.Contains(game.Log, l => Regex.IsMatch(l, @"\[DGP-HITCH\] [\d.]+ ms in frame \d+:.* UiEvent=[\d.]+"));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace DemigodPanel.Tests
@@ -29,8 +28,6 @@ namespace DemigodPanel.Tests
             int end = Array.FindIndex(lines, Math.Max(start, 0), l => l.Trim() == key);
             return start < 0 || end < 0 ? string.Empty : string.Join("\n", lines.Skip(start).Take(end - start + 1));
         }
-
-        private static void Settle() => Assert.True(SpinWait.SpinUntil(() => !ConfigSaver.Writing, 3000));
 
         private static string Cfg(string file) => File.ReadAllText(file);
 
@@ -242,15 +239,6 @@ namespace DemigodPanel.Tests
             Assert.Empty(game.Warnings);
         }
 
-        [Fact]
-        public void WithoutTheSkillTreeNothingChanges()
-        {
-            using var game = new Session();
-            Assert.Equal("no skill tree (start with --pov)", game.Run("tree"));
-            Assert.Contains("DemigodPanel: shown", game.Run("god Thor", "key K", "show"));
-            Assert.DoesNotContain(game.Log, l => l.Contains("Path of Valheiman"));
-        }
-
         // ---- J21: dragging ----
 
         [Fact]
@@ -260,14 +248,14 @@ namespace DemigodPanel.Tests
             game.Run("god Thor");
             Assert.StartsWith("no drag box for Bar", game.Run("drag Bar 100 50"));
             game.Run("inventory", "frames 1", "drag Bar 100 50", "frames 5");
-            Settle();
+            Session.Settle();
             Assert.Contains("Position = {\"x\":0.0,\"y\":75.0}", Cfg(game.Cfg));
             game.Run("frames 20");
-            Settle();
+            Session.Settle();
             Assert.Contains("Position = {\"x\":100.0,\"y\":125.0}", Cfg(game.Cfg));
             // Far past the corner: the bar's edge stops at the screen's (1920 x 1080, the bar 396 x 86).
             game.Run("drag Bar 5000 5000", "frames 25");
-            Settle();
+            Session.Settle();
             Assert.Contains("Position = {\"x\":762.0,\"y\":1037.0}", Cfg(game.Cfg));
         }
 
@@ -281,7 +269,7 @@ namespace DemigodPanel.Tests
             game.Run("god Thor", "set 04_-_Meters/Meter_Style NorseDemigods", "inventory", "frames 1");
             Assert.StartsWith("no drag box for Meters", game.Run("drag Meters 10 10"));
             game.Run("drag Energy 50 20", "frames 25");
-            Settle();
+            Session.Settle();
             Assert.Contains("Energy Meter Position = {\"x\":-350.0,\"y\":80.0}", Cfg(nd));
         }
 

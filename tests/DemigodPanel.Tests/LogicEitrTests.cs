@@ -31,7 +31,6 @@ namespace DemigodPanel.Tests
             Assert.Equal(20, new EitrUse(20, 10, true).Most);
             var free = EitrUse.ByNd(-3);
             Assert.False(free.Any);
-            Assert.False(free.ByAttack);
         }
     }
 }

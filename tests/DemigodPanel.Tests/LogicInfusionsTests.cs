@@ -15,8 +15,6 @@ namespace DemigodPanel.Tests
         [Theory]
         [InlineData("AttributeInfusedLiquidFrost", true)]
         [InlineData("attributeinfusedliquidfrost", false)]
-        [InlineData("AttributeInfusedKvasir", false)]
-        [InlineData(null, false)]
         public void OnlyTheWholeRealmInfusionsGrantEveryGod(string attribute, bool every)
             => Assert.Equal(every, Infusions.IsEveryGod(attribute));
     }

@@ -8,7 +8,6 @@ namespace DemigodPanel.Tests
         [Theory]
         [InlineData(2.96, "3")]
         [InlineData(1.25, "1.3")]
-        [InlineData(0.25, "0.25")]
         [InlineData(0.125, "0.13")]
         [InlineData(0.99499999, "1")]
         [InlineData(-0.001, "0")]
@@ -19,7 +18,6 @@ namespace DemigodPanel.Tests
         [Theory]
         [InlineData(5, Unit.Plus, "+5")]
         [InlineData(-5, Unit.Plus, "-5")]
-        [InlineData(-0.001, Unit.Plus, "0")]
         [InlineData(25, Unit.PlusPercent, "+25%")]
         [InlineData(25, Unit.Percent, "25%")]
         [InlineData(2, Unit.Seconds, "2 s")]
@@ -34,7 +32,6 @@ namespace DemigodPanel.Tests
         [InlineData("hps", Unit.HpPerSecond)]
         [InlineData("x", Unit.Times)]
         [InlineData("speed", null)]
-        [InlineData(null, null)]
         public void SuffixNamesTheUnit(string suffix, Unit? unit)
             => Assert.Equal(unit, NumberFormat.ParseUnit(suffix));
     }

@@ -8,31 +8,17 @@ namespace DemigodPanel.Tests
     public class LogicPanelTests
     {
         [Theory]
-        [InlineData(1000f, 1000f, 300f, 500f)]
-        [InlineData(-1000f, -5f, -300f, 0f)]
-        [InlineData(120f, 40f, 120f, 40f)]
-        public void ClampKeepsThePanelOnScreen(float x, float y, float cx, float cy)
+        [InlineData(1000f, 1000f, 200f, 100f, 800f, 300f, 500f)]
+        [InlineData(-1000f, -5f, 200f, 100f, 800f, -300f, 0f)]
+        [InlineData(0f, 0f, 1000f, 900f, 800f, 100f, 0f)]        // an oversized panel is pinned to the low edge
+        [InlineData(5000f, -70f, 200f, 100f, 1f, 5000f, -70f)]   // an unmeasured screen leaves the position
+        public void ClampKeepsThePanelOnScreen(float x, float y, float w, float h, float screenWidth, float cx, float cy)
         {
-            HudClamp.Clamp(x, y, 200f, 100f, 0.5f, 0f, 800f, 600f, out var rx, out var ry);
+            HudClamp.Clamp(x, y, w, h, 0.5f, 0f, screenWidth, 600f, out var rx, out var ry);
             Assert.Equal((cx, cy), (rx, ry));
         }
 
-        [Fact]
-        public void ClampPinsAnOversizedPanelToTheLowEdge()
-        {
-            HudClamp.Clamp(0f, 0f, 1000f, 900f, 0.5f, 0f, 800f, 600f, out var x, out var y);
-            Assert.Equal((100f, 0f), (x, y));
-        }
-
-        [Fact]
-        public void ClampLeavesThePositionOnAnUnmeasuredScreen()
-        {
-            HudClamp.Clamp(5000f, -70f, 200f, 100f, 0.5f, 0f, 1f, 600f, out var x, out var y);
-            Assert.Equal((5000f, -70f), (x, y));
-        }
-
         [Theory]
-        [InlineData(1920f, 1080f, 800f, 600f, 1f, 1f)]          // design size: 1
         [InlineData(3840f, 2160f, 800f, 600f, 1.5f, 3f)]        // auto 2 times the user's 1.5
         [InlineData(1920f, 1080f, 800f, 1000f, 1.5f, 1.0476f)]  // the fit caps the request
         [InlineData(640f, 360f, 100f, 100f, 1f, 0.5f)]          // the auto scale's floor

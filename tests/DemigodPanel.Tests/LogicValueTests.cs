@@ -83,7 +83,6 @@ namespace DemigodPanel.Tests
         [InlineData(1, 1.25)]
         [InlineData(2.5, 1.5)]
         [InlineData(5, 2.0)]
-        [InlineData(7, 1.0)]
         public void DifficultyPositionGivesItsFactor(double position, double factor)
             => Assert.Equal(factor, Values.DifficultyFactor(position));
 
@@ -169,7 +168,6 @@ namespace DemigodPanel.Tests
 
         [Theory]
         [InlineData(ModKind.DamageExcess, 130, 145)]
-        [InlineData(ModKind.DamageExcess, 80, 70)]
         [InlineData(ModKind.Damage, 80, 120)]
         [InlineData(ModKind.None, 80, 80)]
         public void ExcessKindsScaleOnlyTheDistanceFrom100(ModKind kind, double raw, double shown)

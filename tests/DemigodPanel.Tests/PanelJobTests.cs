@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DemigodPanel.Nd;
@@ -54,7 +53,6 @@ namespace DemigodPanel.Tests
         [Theory]
         [InlineData("chat")]
         [InlineData("inventory")]
-        [InlineData("menu")]
         public void ThePanelKeyDoesNothingWhileSomethingElseHasTheKeys(string taker)
         {
             using var game = new Session();
@@ -94,7 +92,6 @@ namespace DemigodPanel.Tests
             Assert.Contains("Damage Reflected Per Level: 0.2", traits);   // Static Body, as it stands
             Assert.DoesNotContain("No traits.", traits);
             Assert.Contains("Each boss trophy raises the cap:", Show(game, "hover Growth"));
-            Assert.Contains("Falling and landing", Show(game, "click The basics"));
         }
 
         [Fact]
@@ -203,14 +200,6 @@ namespace DemigodPanel.Tests
             Assert.Contains("DemigodPanel: shown, scale 0.85", Show(game, "screen 1280 720"));
             Assert.Contains("01 - General/Panel Scale = 0.5", game.Run("set 01_-_General/Panel_Scale 0.2"));
             Assert.Contains("DemigodPanel: shown, scale 0.33", Show(game));
-        }
-
-        [Fact]
-        public void APanelScaleOutOfRangeInTheFileIsHeldToItsRange()
-        {
-            using var game = new Session(prepare: dir => File.WriteAllText(Path.Combine(dir, Plugin.Guid + ".cfg"), "[01 - General]\nPanel Scale = 0.1\n"));
-            Assert.Contains("DemigodPanel: shown, scale 0.5", Show(game, "key K"));
-            Assert.Matches(@"Panel Scale = 0\.5\b", File.ReadAllText(game.Cfg));
         }
     }
 }

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BepInEx.Logging;
 using Example;
+using Xunit;
 
 namespace DemigodPanel.Tests
 {
@@ -11,7 +13,7 @@ namespace DemigodPanel.Tests
     internal sealed class Session : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "dgp-test-" + Guid.NewGuid().ToString("N"));
-        public readonly List<string> Log = new List<string>();
+        private readonly List<string> _log = new List<string>();
         public readonly Host Host;
 
         public Session(Action<Host.Options> options = null, Action<string> prepare = null)
@@ -34,9 +36,15 @@ namespace DemigodPanel.Tests
             return last;
         }
 
+        /// <summary>The lines logged so far; config saves log from a worker thread, so this is a copy.</summary>
+        public List<string> Log { get { lock (_log) return new List<string>(_log); } }
+
         public IEnumerable<string> Warnings => Log.Where(l => l.StartsWith("[Warning") || l.StartsWith("[Error"));
 
-        private void Keep(object sender, LogEventArgs e) => Log.Add(e.ToString());
+        private void Keep(object sender, LogEventArgs e) { lock (_log) _log.Add(e.ToString()); }
+
+        /// <summary>Waits for a save a worker thread is making (bounded generously for a busy machine).</summary>
+        public static void Settle() => Assert.True(SpinWait.SpinUntil(() => !ConfigSaver.Writing, 20000), "a config save never finished");
 
         public void Dispose()
         {

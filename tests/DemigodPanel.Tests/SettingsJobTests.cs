@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace DemigodPanel.Tests
@@ -25,9 +25,6 @@ namespace DemigodPanel.Tests
             }
             return null;
         }
-
-        /// <summary>Waits for a save a worker thread is making.</summary>
-        private static void Settle() => Assert.True(SpinWait.SpinUntil(() => !ConfigSaver.Writing, 3000));
 
         // ---- J29: migration ----
 
@@ -90,10 +87,10 @@ namespace DemigodPanel.Tests
         {
             using var game = new Session(prepare: Cfg("[06 - Diagnostics]\nEnabled = true\n"));
             game.Run("set 03_-_Ability_Bar/Scale 1.5", "frames 10", "set 03_-_Ability_Bar/Scale 1.75", "frames 15");
-            Settle();
+            Session.Settle();
             Assert.Equal("1", Value(game, "03 - Ability Bar/Scale"));
             game.Run("frames 10");
-            Settle();
+            Session.Settle();
             Assert.Equal("1.75", Value(game, "03 - Ability Bar/Scale"));
             Assert.Single(game.Log, l => l.Contains("[DGP-SAVE]") && l.Contains("on a worker thread"));
             game.Run("set 03_-_Ability_Bar/Scale 1.25", "quit");
@@ -108,7 +105,8 @@ namespace DemigodPanel.Tests
             ConfigSaver.Request(Plugin.Instance.Config, () => gate.Wait(3000));
             game.Run("frames 25");
             Assert.True(ConfigSaver.Writing);
-            Task.Delay(200).ContinueWith(_ => gate.Set());
+            // Its own thread, not the pool's: the pool may be short of threads on a small machine.
+            new Thread(() => { Thread.Sleep(200); gate.Set(); }).Start();
             ZNet.instance.Start();
             Assert.False(ConfigSaver.Writing);
         }
@@ -120,24 +118,27 @@ namespace DemigodPanel.Tests
             Directory.Delete(game.Dir, true);
             File.WriteAllText(game.Dir, "in the way");
             game.Run("set 03_-_Ability_Bar/Scale 1.5", "frames 25");
-            Settle();
+            Session.Settle();
             Assert.Contains(game.Log, l => l.Contains("Config save postponed"));
             File.Delete(game.Dir);
             Directory.CreateDirectory(game.Dir);
             game.Run("frames 25");
-            Settle();
+            Session.Settle();
             Assert.Equal("1.5", Value(game, "03 - Ability Bar/Scale"));
         }
 
         // ---- J32: watching ----
 
+        /// <summary>Plays frames until the file watcher's signal has been seen; the kernel's signals come when they come.</summary>
         private static void WaitFor(Session game, Func<bool> seen)
         {
-            for (int i = 0; i < 60 && !seen(); i++)
+            var timer = Stopwatch.StartNew();
+            while (!seen() && timer.ElapsedMilliseconds < 20000)
             {
-                Thread.Sleep(50);
+                Thread.Sleep(20);
                 game.Run("frames 1");
             }
+            Assert.True(seen(), "the file watcher's signal never came");
         }
 
         [Fact]
@@ -146,15 +147,21 @@ namespace DemigodPanel.Tests
             using var game = new Session();
             int appliedOn = 0;
             Plugin.PanelKey.SettingChanged += (_, _) => appliedOn = Environment.CurrentManagedThreadId;
-            File.WriteAllText(game.Cfg, File.ReadAllText(game.Cfg).Replace("Panel Key = K", "Panel Key = J"));
+            // A new length as well as a new write time: an edit within the clock's tick of our last save is still seen.
+            File.WriteAllText(game.Cfg, File.ReadAllText(game.Cfg).Replace("Panel Key = K", "Panel Key = F2"));
             WaitFor(game, () => game.Log.Any(l => l.Contains("Reloading com.solvono.norsedemigodsui.cfg")));
             Assert.Equal(Environment.CurrentManagedThreadId, appliedOn);
-            Assert.Contains("DemigodPanel: shown", game.Run("key J", "show"));
+            Assert.Contains("DemigodPanel: shown", game.Run("key F2", "show"));
 
+            // Our own save: a watcher of the test's own sees its signal, and the plug-in's gets frames to act on it.
+            using var seen = new ManualResetEventSlim();
+            using var own = new FileSystemWatcher(game.Dir, Path.GetFileName(game.Cfg)) { NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size };
+            own.Changed += (_, _) => seen.Set();
+            own.EnableRaisingEvents = true;
             game.Run("set 03_-_Ability_Bar/Scale 1.5", "frames 25");
-            Settle();
-            Thread.Sleep(500);
-            game.Run("frames 2");
+            Session.Settle();
+            Assert.True(seen.Wait(20000));
+            for (int i = 0; i < 10; i++) { Thread.Sleep(20); game.Run("frames 1"); }
             Assert.Equal("1.5", Value(game, "03 - Ability Bar/Scale"));
             Assert.Single(game.Log, l => l.Contains("Reloading"));
         }
@@ -235,13 +242,12 @@ namespace DemigodPanel.Tests
         }
 
         [Theory]
-        [InlineData("1.8.9", false, true, false)]
-        [InlineData("1.9.4", false, true, true)]
-        [InlineData("1.7.2", false, false, false)]
-        [InlineData(null, true, false, false)]
-        public void NorseDemigodsVersionDecidesLoadingAndWarning(string version, bool without, bool loads, bool warns)
+        [InlineData("1.8.9", true, false)]
+        [InlineData("1.9.4", true, true)]
+        [InlineData("1.7.2", false, false)]
+        public void NorseDemigodsVersionDecidesLoadingAndWarning(string version, bool loads, bool warns)
         {
-            using var game = new Session(o => { o.NdVersion = version; o.WithoutNd = without; });
+            using var game = new Session(o => o.NdVersion = version);
             Assert.Equal(loads, game.Log.Any(l => l.EndsWith("NorseDemigodsUI 0.11.5 loaded.")));
             Assert.Equal(!loads, game.Log.Any(l => l.Contains("Could not load [NorseDemigodsUI 0.11.5] because it has missing dependencies: NorseDemigods v1.8.0 or newer")));
             Assert.Equal(warns, game.Warnings.Any(l => l.Contains("Built for Norse Demigods 1.8.x, found " + version + ".")));

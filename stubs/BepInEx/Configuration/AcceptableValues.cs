@@ -9,18 +9,13 @@ namespace BepInEx.Configuration
 {
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType) => ValueType = valueType;
-
-        public Type ValueType { get; }
-
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             if (maxValue.CompareTo(minValue) < 0)
                 throw new ArgumentException("maxValue has to be bigger than minValue");
@@ -38,15 +33,13 @@ namespace BepInEx.Configuration
             return value;
         }
 
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
-
         public override string ToDescriptionString() => string.Format(CultureInfo.InvariantCulture,
             "# Acceptable value range: From {0} to {1}", MinValue, MaxValue);
     }
 
     public class AcceptableValueList<T> : AcceptableValueBase where T : IEquatable<T>
     {
-        public AcceptableValueList(params T[] acceptableValues) : base(typeof(T))
+        public AcceptableValueList(params T[] acceptableValues)
         {
             if (acceptableValues == null || acceptableValues.Length == 0)
                 throw new ArgumentException("At least one acceptable value is needed", nameof(acceptableValues));
@@ -57,7 +50,7 @@ namespace BepInEx.Configuration
 
         public override object Clamp(object value) => IsValid(value) ? value : AcceptableValues[0];
 
-        public override bool IsValid(object value) => value is T v && AcceptableValues.Any(a => a.Equals(v));
+        public bool IsValid(object value) => value is T v && AcceptableValues.Any(a => a.Equals(v));
 
         public override string ToDescriptionString() => "# Acceptable values: " + string.Join(", ", AcceptableValues);
     }

@@ -48,12 +48,10 @@ namespace BepInEx.Configuration
         {
             Description = description ?? throw new ArgumentNullException(nameof(description));
             AcceptableValues = acceptableValues;
-            Tags = tags ?? Array.Empty<object>();
         }
 
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
 
         public static ConfigDescription Empty { get; } = new ConfigDescription(string.Empty);
     }

@@ -45,8 +45,6 @@ namespace BepInEx.Configuration
             throw new InvalidOperationException("Cannot convert to type " + valueType);
         }
 
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
-
         // Unity's JsonUtility form: shortest round-trip digits, whole numbers with ".0".
         private static string Number(float f)
         {

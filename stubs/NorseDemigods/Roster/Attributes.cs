@@ -267,7 +267,6 @@ namespace NorseDemigods.Attributes
     // ---- infusions (added to a god's DynamicAttributes when eaten or earned) ----
     /// <summary>The god's own infusion: its abilities are infused.</summary>
     public class AttributeInfusedAbilities : DemigodAttribute { }
-    public class AttributeInfusedKvasir : DemigodAttribute { }
     public class AttributeInfusedLiquidFrost : RosterAttribute<AttributeInfusedLiquidFrost>
     {
         public static ConfigEntry<float> BonusDamage = Set(10f);
