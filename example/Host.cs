@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -103,7 +102,7 @@ namespace Example
                     InventoryGui.s_visible = !InventoryGui.s_visible;
                     Frames(1);
                     return "inventory " + Open(InventoryGui.s_visible) + (InventoryGui.s_visible ? string.Concat(player.GetInventory().GetAllItems()
-                        .Select(i => "\n" + (i.m_dropPrefab != null ? i.m_dropPrefab.name : i.m_shared.m_name) + " " + i.m_stack)) : string.Empty);
+                        .Select(i => "\n" + NameOf(i) + " " + i.m_stack)) : string.Empty);
                 case "menu": Menu.s_visible = !Menu.s_visible; Frames(1); return "menu " + Open(Menu.s_visible);
                 case "chat": Chat.instance.m_focused = !Chat.instance.m_focused; Frames(1); return "chat " + (Chat.instance.m_focused ? "focused" : "closed");
                 case "give":
@@ -153,13 +152,16 @@ namespace Example
         private static string WithItem(string name, Func<ItemDrop.ItemData, string> act)
         {
             ItemDrop.ItemData item = Player.m_localPlayer.GetInventory().GetAllItems()
-                .FirstOrDefault(i => Same(i.m_dropPrefab != null ? i.m_dropPrefab.name : null, name) || Same(i.m_shared.m_name, name));
+                .FirstOrDefault(i => Same(NameOf(i), name) || Same(i.m_shared.m_name, name));
             return item != null ? act(item) : "no " + name + " in the inventory";
         }
 
+        /// <summary>An item by its prefab's name, or its own where it has no prefab.</summary>
+        private static string NameOf(ItemDrop.ItemData item) => item.m_dropPrefab != null ? item.m_dropPrefab.name : item.m_shared.m_name;
+
         private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
-        private static string Plain(string text) => Regex.Replace(text ?? string.Empty, "<[^>]*>", string.Empty);
+        private static string Plain(string text) => (text ?? string.Empty).RemoveRichTextTags();
 
         // ---- the pointer ----
 
@@ -238,17 +240,22 @@ namespace Example
         private static IPointerEnterHandler Over(GameObject go)
         {
             if (!(go?.transform is RectTransform rt)) return null;
-            var corners = new Vector3[4];
-            rt.GetWorldCorners(corners);
+            Vector3[] corners = Corners(rt);
             Vector3 at = (corners[0] + corners[2]) / 2f;
             return Visible().Where(g => g.transform is RectTransform box && Covers(box, at))
                 .Select(g => g.GetComponents<Component>().OfType<IPointerEnterHandler>().FirstOrDefault()).LastOrDefault(h => h != null);
         }
 
-        private static bool Covers(RectTransform box, Vector3 at)
+        private static Vector3[] Corners(RectTransform rt)
         {
             var corners = new Vector3[4];
-            box.GetWorldCorners(corners);
+            rt.GetWorldCorners(corners);
+            return corners;
+        }
+
+        private static bool Covers(RectTransform box, Vector3 at)
+        {
+            Vector3[] corners = Corners(box);
             return at.x >= corners[0].x && at.x <= corners[2].x && at.y >= corners[0].y && at.y <= corners[2].y;
         }
 
@@ -267,10 +274,10 @@ namespace Example
                 var text = go.GetComponent<TMP_Text>();
                 var mover = go.GetComponent<IPointerMoveHandler>();
                 if (text == null || mover == null || !text.enabled) continue;
-                var links = Regex.Matches(text.text, "<link=[^>]*>(.*?)</link>", RegexOptions.Singleline);
-                for (int i = 0; i < links.Count; i++)
+                TMP_LinkInfo[] links = text.textInfo.linkInfo;
+                for (int i = 0; i < links.Length; i++)
                 {
-                    if (!Same(Plain(links[i].Groups[1].Value).Trim(), label)) continue;
+                    if (!Same(Plain(links[i].GetLinkText()).Trim(), label)) continue;
                     int index = i;
                     TMP_TextUtilities.LinkHitTest = (t, at, camera) => t == text ? index : -1;
                     mover.OnPointerMove(Pointer(Vector2.zero));
@@ -285,8 +292,7 @@ namespace Example
         {
             GameObject handle = Visible().FirstOrDefault(g => Same(g.name, "Move" + part));
             if (handle == null) return "no drag box for " + part + " (open the inventory or the menu first)";
-            var corners = new Vector3[4];
-            ((RectTransform)handle.transform).GetWorldCorners(corners);
+            Vector3[] corners = Corners((RectTransform)handle.transform);
             Vector2 from = (corners[0] + corners[2]) / 2f;
             PointerEventData e = Pointer(from);
             e.button = PointerEventData.InputButton.Left;

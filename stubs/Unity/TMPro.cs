@@ -20,8 +20,9 @@ namespace TMPro
 
     public struct TMP_LinkInfo
     {
-        internal string Id;
+        internal string Id, Text;
         public string GetLinkID() => Id;
+        public string GetLinkText() => Text;   // host: what the link shows
     }
 
     public class TMP_TextInfo
@@ -47,7 +48,7 @@ namespace TMPro
         void Parse()
         {
             TMP_LinkInfo[] links = !_richText ? new TMP_LinkInfo[0] : s_link.Matches(_text).Cast<Match>()
-                .Select(m => new TMP_LinkInfo { Id = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value})
+                .Select(m => new TMP_LinkInfo { Id = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value, Text = m.Groups[4].Value })
                 .ToArray();
             textInfo = new TMP_TextInfo { linkInfo = links };
         }

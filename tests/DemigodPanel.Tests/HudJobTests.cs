@@ -12,20 +12,17 @@ namespace DemigodPanel.Tests
         private static readonly string[] BlockZ = { "hold Mouse1", "key Z", "release Mouse1" };
 
         /// <summary>The lines of a `show` from the first line containing `from` up to the next line containing `to`.</summary>
-        private static string Between(string shown, string from, string to)
-        {
-            string[] lines = shown.Split('\n');
-            int start = Array.FindIndex(lines, l => l.Contains(from));
-            int end = Array.FindIndex(lines, Math.Max(start, 0), l => l.Contains(to));
-            return start < 0 || end < 0 ? string.Empty : string.Join("\n", lines.Skip(start).Take(end - start + 1));
-        }
+        private static string Between(string shown, string from, string to) => Lines(shown, l => l.Contains(from), l => l.Contains(to));
 
         /// <summary>A bar slot in a `show`: from its icon to its key label.</summary>
-        private static string Slot(string shown, string icon, string key)
+        private static string Slot(string shown, string icon, string key) =>
+            Lines(shown, l => l.Trim() == "[Icon: " + icon + "]", l => l.Trim() == key);
+
+        private static string Lines(string shown, Predicate<string> first, Predicate<string> last)
         {
             string[] lines = shown.Split('\n');
-            int start = Array.FindIndex(lines, l => l.Trim() == "[Icon: " + icon + "]");
-            int end = Array.FindIndex(lines, Math.Max(start, 0), l => l.Trim() == key);
+            int start = Array.FindIndex(lines, first);
+            int end = Array.FindIndex(lines, Math.Max(start, 0), last);
             return start < 0 || end < 0 ? string.Empty : string.Join("\n", lines.Skip(start).Take(end - start + 1));
         }
 
@@ -83,12 +80,7 @@ namespace DemigodPanel.Tests
         [Fact]
         public void KeyLabelsFollowTheHotkeysAndATranslationRenamesAKey()
         {
-            using var game = new Session(o => o.Language = "Pirate", dir =>
-            {
-                string folder = Path.Combine(dir, "NorseDemigodsUI", "Translations");
-                Directory.CreateDirectory(folder);
-                File.WriteAllText(Path.Combine(folder, "Pirate.json"), "{ \"dgp_keyname_Mouse2\": \"Wheel\" }");
-            });
+            using var game = new Session(o => o.Language = "Pirate", Session.Translations(("Pirate.json", "{ \"dgp_keyname_Mouse2\": \"Wheel\" }")));
             string shown = game.Run("god Fenrir", "show");
             Assert.Contains("\n          Wheel\n", shown);
             Assert.Contains("Block+Wheel", shown);

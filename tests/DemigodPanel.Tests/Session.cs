@@ -46,6 +46,18 @@ namespace DemigodPanel.Tests
         /// <summary>Waits for a save a worker thread is making (bounded generously for a busy machine).</summary>
         public static void Settle() => Assert.True(SpinWait.SpinUntil(() => !ConfigSaver.Writing, 20000), "a config save never finished");
 
+        /// <summary>Translation files the user put in the config folder (a null text: one that can't be read).</summary>
+        public static Action<string> Translations(params (string Name, string Text)[] files) => dir =>
+        {
+            string folder = Path.Combine(dir, "NorseDemigodsUI", "Translations");
+            foreach (var (name, text) in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, name)));
+                if (text == null) File.CreateSymbolicLink(Path.Combine(folder, name), "/nonexistent/translation.json");
+                else File.WriteAllText(Path.Combine(folder, name), text);
+            }
+        };
+
         public void Dispose()
         {
             if (!Host.Quit) Host.Run("quit");

@@ -177,22 +177,11 @@ namespace DemigodPanel.Tests
 
         // ---- J33: translations ----
 
-        private static Action<string> Translations(params (string Name, string Text)[] files) => dir =>
-        {
-            string folder = Path.Combine(dir, "NorseDemigodsUI", "Translations");
-            foreach (var (name, text) in files)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, name)));
-                if (text == null) File.CreateSymbolicLink(Path.Combine(folder, name), "/nonexistent/translation.json");
-                else File.WriteAllText(Path.Combine(folder, name), text);
-            }
-        };
-
         [Fact]
         public void AUserTranslationShowsAndABadNameIsSkipped()
         {
             using var game = new Session(o => o.Language = "Hungarian",
-                Translations(("Hungarian.json", "{ \"dgp_tab_perks\": \"Előnyök\" }"), ("Hun-gar.json", "{}")));
+                Session.Translations(("Hungarian.json", "{ \"dgp_tab_perks\": \"Előnyök\" }"), ("Hun-gar.json", "{}")));
             Assert.Contains(game.Log, l => l.EndsWith("Loaded Hungarian translation: Hungarian.json (1 new lines)"));
             Assert.Contains(game.Warnings, l => l.Contains("'Hun-gar' is not a language name."));
             string shown = game.Run("key K", "show");
@@ -203,7 +192,7 @@ namespace DemigodPanel.Tests
         [Fact]
         public void FilesOfOneLanguageMergeInNameOrderWithAWarning()
         {
-            using var game = new Session(o => o.Language = "Polish", Translations(
+            using var game = new Session(o => o.Language = "Polish", Session.Translations(
                 ("Polish.yml", "dgp_tab_perks: PerksFromYml\n"),
                 ("Polish.json", "{ \"dgp_tab_perks\": \"PerksFromJson\", \"dgp_tab_pantheon\": \"PantheonFromJson\" }"),
                 ("Polish/tabs.yaml", "dgp_tab_abilities: 'AbilitiesFromFolder'\n")));
@@ -219,7 +208,7 @@ namespace DemigodPanel.Tests
         [Fact]
         public void OversizedAndUnreadableFilesAreSkippedAndTheRestLoad()
         {
-            using var game = new Session(o => o.Language = "Finnish", Translations(
+            using var game = new Session(o => o.Language = "Finnish", Session.Translations(
                 ("Czech.json", new string(' ', 4 * 1024 * 1024 + 1)),
                 ("Danish.json", null),
                 ("Finnish.json", "{ \"dgp_tab_perks\": \"EdutFinnish\" }")));
