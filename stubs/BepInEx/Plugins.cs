@@ -61,8 +61,6 @@ namespace BepInEx
     {
         public BepInPlugin Metadata { get; set; }
         public BaseUnityPlugin Instance { get; set; }
-
-        public override string ToString() => $"{Metadata?.Name} {Metadata?.Version}";
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

@@ -3,7 +3,6 @@
 // declares itself NotEnforced, and binds every setting through BindConfigInOrder.
 // The host loads Main through the Chainloader so that Plugin's hard dependency on it is met.
 using System;
-using System.Collections.Generic;
 using BepInEx;
 using BepInEx.Configuration;
 
@@ -45,30 +44,16 @@ namespace Jotunn.Extensions
 {
     public static class ConfigFileExtensions
     {
-        // Per file: the sections bound with sectionOrder, in first-bind order.
-        private static readonly Dictionary<string, List<string>> OrderedSections = new();
-
         /// <summary>
-        /// Binds a setting for the Configuration Manager: sectionOrder prefixes the section with its number
-        /// ("1 - Section") in this file, synced says so in the description. No Configuration Manager runs here, so
-        /// settingOrder and customDrawer change nothing.
+        /// Binds a setting for the Configuration Manager: synced says so in the description. Every caller passes
+        /// sectionOrder false, and no Configuration Manager runs here, so sectionOrder, settingOrder and
+        /// customDrawer change nothing.
         /// </summary>
         public static ConfigEntry<T> BindConfigInOrder<T>(this ConfigFile config, string section, string key, T defaultValue,
             string description, bool synced = true, bool sectionOrder = true, bool settingOrder = true,
             AcceptableValueBase acceptableValues = null, Action<ConfigEntryBase> customDrawer = null,
             ConfigurationManagerAttributes configAttributes = null)
         {
-            lock (OrderedSections)
-            {
-                if (sectionOrder)
-                {
-                    if (!OrderedSections.TryGetValue(config.ConfigFilePath, out List<string> sections))
-                        OrderedSections[config.ConfigFilePath] = sections = new List<string>();
-                    if (!sections.Contains(section)) sections.Add(section);
-                    section = $"{sections.IndexOf(section) + 1} - {section}";
-                }
-            }
-
             description += synced ? " [Synced with Server]" : " [Not Synced with Server]";
             return config.Bind(section, key, defaultValue, new ConfigDescription(description, acceptableValues, configAttributes));
         }

@@ -14,7 +14,7 @@ namespace DemigodPanel.Tests
         public void DiagnosticsReportToTheLogAndThroughDgpPerf()
         {
             using var game = new Session();
-            Assert.Matches("^(Unknown command dgp_perf|.*diagnostics are off.*)$", game.Run("console dgp_perf"));
+            Assert.Equal("Unknown command dgp_perf", game.Run("console dgp_perf"));   // registered when diagnostics first turn on
             game.Run("set 06_-_Diagnostics/Enabled true", "key K", "frames 210");
             Assert.Contains(game.Log, l => l.EndsWith("Diagnostics on."));
             Assert.Single(game.Log, l => l.Contains("[DGP-PERF] frames="));

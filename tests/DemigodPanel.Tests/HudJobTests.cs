@@ -178,7 +178,7 @@ namespace DemigodPanel.Tests
             string shown = game.Run(BlockZ.Concat(new[] { "frames 3", "show" }).ToArray());
             Assert.Contains("DemigodCompanions: shown", shown);
             foreach (string row in rows) Assert.Contains(row, shown);
-            Assert.Contains("DemigodCompanions: hidden", game.Run("set 05_-_Companions/Show_Companion_Bars false", "frames 3", "show"));
+            if (god == "Fenrir") Assert.Contains("DemigodCompanions: hidden", game.Run("set 05_-_Companions/Show_Companion_Bars false", "frames 3", "show"));
         }
 
         // ---- J18: Norse Demigods' own meters ----

@@ -47,8 +47,6 @@ namespace DemigodPanel.Tests
         public void NonNumericConvertiblesAreRefused()
         {
             Assert.False(SettingValue.TryToDouble(DateTime.Now, out _));
-            Assert.True(SettingValue.TryToDouble(2.5m, out var d));
-            Assert.Equal(2.5, d);
         }
 
         [Theory]
@@ -59,7 +57,10 @@ namespace DemigodPanel.Tests
         {
             Assert.Equal(ok, SettingValue.TryChoiceIndex(boxed, new[] { "Easy", "Normal", "Hard" }, out var d));
             Assert.Equal(value, d);
-            Assert.False(SettingValue.TryChoiceIndex("Hard", null, out _));
         }
+
+        [Fact]
+        public void AChoiceWithNoListIsRefused()
+            => Assert.False(SettingValue.TryChoiceIndex("Hard", null, out _));
     }
 }

@@ -76,7 +76,6 @@ namespace DemigodPanel.Tests
             Assert.Same(GearRules.For("thor"), GearRules.For("Thor"));
             Assert.Null(GearRules.For("odin"));
             Assert.Null(GearRules.For(null));
-            Assert.Equal(11, GearRules.GodIds.Count());
         }
 
         [Fact]

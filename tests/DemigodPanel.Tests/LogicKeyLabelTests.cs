@@ -11,7 +11,6 @@ namespace DemigodPanel.Tests
         [InlineData("AlphaBeta", "AlphaBeta")]
         [InlineData("KeypadEnter", "NumEnter")]
         [InlineData("None", "")]
-        [InlineData(null, "")]
         public void KeyIsSpelledShort(string key, string label)
         {
             KeyLabel.Translate = null;

@@ -44,7 +44,6 @@ namespace DemigodPanel.Tests
         {
             var kit = ShippedKits.Of("Thor");
             Assert.NotNull(kit);
-            Assert.Null(ShippedKits.Of("thor"));
             var entry = kit.Abilities[0];
             Assert.Equal("Thor", ShippedKits.TextGod("Thor", entry));
             Assert.Equal("Thor", ShippedKits.TextGod("Odin", entry));

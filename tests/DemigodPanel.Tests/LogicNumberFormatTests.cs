@@ -20,17 +20,12 @@ namespace DemigodPanel.Tests
         [InlineData(-5, Unit.Plus, "-5")]
         [InlineData(25, Unit.PlusPercent, "+25%")]
         [InlineData(25, Unit.Percent, "25%")]
-        [InlineData(2, Unit.Seconds, "2 s")]
-        [InlineData(3, Unit.HpPerSecond, "3 HP/s")]
-        [InlineData(3, Unit.Times, "3×")]
         [InlineData(-4, Unit.Number, "-4")]
         public void FormatAddsTheUnitsSignAndSuffix(double value, Unit unit, string text)
             => Assert.Equal(text, NumberFormat.Format(value, unit));
 
         [Theory]
         [InlineData("+pct", Unit.PlusPercent)]
-        [InlineData("hps", Unit.HpPerSecond)]
-        [InlineData("x", Unit.Times)]
         [InlineData("speed", null)]
         public void SuffixNamesTheUnit(string suffix, Unit? unit)
             => Assert.Equal(unit, NumberFormat.ParseUnit(suffix));

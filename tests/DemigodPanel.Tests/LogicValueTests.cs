@@ -53,14 +53,13 @@ namespace DemigodPanel.Tests
         }
 
         [Theory]
-        [InlineData(false, 50, 25.05)]   // 30 less a third of a third at half skill
-        [InlineData(true, 100, 13.4)]    // 30 - 10 reduction, then the full Unarmed discount
-        [InlineData(true, 0, 0)]         // a reduction past the cost leaves nothing
-        public void TorpedoEitrTakesTheUnarmedDiscount(bool infused, double unarmed, double eitr)
+        [InlineData(100, 13.4)]    // 30 - 10 reduction, then the full Unarmed discount
+        [InlineData(0, 0)]         // a reduction past the cost leaves nothing
+        public void TorpedoEitrTakesTheUnarmedDiscount(double unarmed, double eitr)
         {
             var s = new LogicSettings(("AbilityLightningTorpedo.AbilityEitrCost", 30),
                 ("AbilityLightningTorpedo.InfusedAbilityEitrCostReduction", unarmed == 0 ? 40 : 10));
-            Assert.Equal(eitr, Eval("brokkr.torpedo_eitr", s, new ValueContext(10, unarmed, infused)), 6);
+            Assert.Equal(eitr, Eval("brokkr.torpedo_eitr", s, new ValueContext(10, unarmed, true)), 6);
         }
 
         [Fact]

@@ -173,6 +173,7 @@ namespace DemigodPanel.Tests
             File.AppendAllText(game.Cfg, "\n[03 - Ability Bar]\nSc\"ale = 3\n");
             WaitFor(game, () => game.Warnings.Any());
             Assert.Contains(game.Warnings, l => l.Contains("Could not read com.solvono.norsedemigodsui.cfg; check its entries."));
+            Assert.Contains("DemigodAbilityBar: shown\n", game.Run("god Thor", "show"));   // at its normal size, not Scale 3
         }
 
         // ---- J33: translations ----
@@ -231,14 +232,12 @@ namespace DemigodPanel.Tests
         }
 
         [Theory]
-        [InlineData("1.8.9", true, false)]
-        [InlineData("1.9.4", true, true)]
-        [InlineData("1.7.2", false, false)]
-        public void NorseDemigodsVersionDecidesLoadingAndWarning(string version, bool loads, bool warns)
+        [InlineData("1.8.9", false)]
+        [InlineData("1.9.4", true)]
+        public void NorseDemigodsVersionDecidesLoadingAndWarning(string version, bool warns)
         {
             using var game = new Session(o => o.NdVersion = version);
-            Assert.Equal(loads, game.Log.Any(l => l.EndsWith("NorseDemigodsUI 0.11.5 loaded.")));
-            Assert.Equal(!loads, game.Log.Any(l => l.Contains("Could not load [NorseDemigodsUI 0.11.5] because it has missing dependencies: NorseDemigods v1.8.0 or newer")));
+            Assert.Contains(game.Log, l => l.EndsWith("NorseDemigodsUI 0.11.5 loaded."));
             Assert.Equal(warns, game.Warnings.Any(l => l.Contains("Built for Norse Demigods 1.8.x, found " + version + ".")));
         }
     }

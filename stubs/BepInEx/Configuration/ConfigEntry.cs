@@ -35,10 +35,7 @@ namespace BepInEx.Configuration
             other is not null && string.Equals(Key, other.Key, StringComparison.Ordinal)
             && string.Equals(Section, other.Section, StringComparison.Ordinal);
 
-        public override bool Equals(object obj) => Equals(obj as ConfigDefinition);
         public override int GetHashCode() => HashCode.Combine(Key, Section);
-        public static bool operator ==(ConfigDefinition a, ConfigDefinition b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(ConfigDefinition a, ConfigDefinition b) => !(a == b);
         public override string ToString() => Section + "." + Key;
     }
 

@@ -38,9 +38,6 @@ namespace BepInEx.Configuration
         /// <summary>Raised after any entry of this file changed.</summary>
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
             Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
 
