@@ -83,7 +83,10 @@ namespace Example
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string rest = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : string.Empty;
             Player player = Player.m_localPlayer;
-            switch (words[0].ToLowerInvariant())
+            string command = words[0].ToLowerInvariant();
+            // the player's own actions do nothing while a window holds the game's input
+            if (command is "equip" or "eat" or "use" && player != null && !player.TakeInput()) return "the game takes no input while a window is open";
+            switch (command)
             {
                 case "frames": Frames(int.Parse(rest)); return string.Empty;
                 case "key":
@@ -108,7 +111,7 @@ namespace Example
                 case "give":
                     ItemDrop.ItemData given = player.GetInventory().AddItem(words[1], words.Length > 2 ? int.Parse(words[2]) : 1, 1, 0, 0L, string.Empty);
                     Frames(1);
-                    return given != null ? "given " + given.m_shared.m_name : "no item " + words[1];
+                    return given != null ? "given " + Localization.instance.Localize(given.m_shared.m_name) : "no item " + words[1];
                 case "equip": return WithItem(rest, item => { bool done = player.EquipItem(item); Frames(1); return (done ? "equipped " : "cannot equip ") + rest; });
                 case "eat":
                 case "use": return WithItem(rest, item => { player.UseItem(player.GetInventory(), item, true); Frames(1); return "used " + rest; });

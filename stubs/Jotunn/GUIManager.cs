@@ -1,7 +1,8 @@
 // Stand-in for Jotunn's GUIManager, written from DemigodPanel's callers: Plugin waits for OnCustomGUIAvailable and
 // checks IsHeadless, the UI parents itself to CustomGUIFront (its size fits the panel to the screen), UiKit and
 // DemigodPanel build text, buttons and wood panels through it, NdBridge and the panel block the game's input while
-// open. Renders nothing; the objects it builds carry the Unity stand-in's components.
+// open (the local player takes none while a block is held). Renders nothing; the objects it builds carry the Unity
+// stand-in's components.
 using System;
 using System.Linq;
 using TMPro;
@@ -15,6 +16,7 @@ namespace Jotunn.Managers
     {
         static GUIManager() => SceneManager.sceneLoaded += (scene, mode) =>
         {
+            s_blocks = 0;   // a new scene starts with nothing open
             if (scene.name == "start" || scene.name == "main") CreateCustomGUI();
         };
 
@@ -65,8 +67,13 @@ namespace Jotunn.Managers
             }
         }
 
-        /// <summary>Nothing here reads the game's input through Jotunn, so a block changes nothing.</summary>
-        public static void BlockInput(bool block) { }
+        private static int s_blocks;
+
+        /// <summary>Whether a block is held: the local player then takes no input (Player.TakeInput).</summary>
+        internal static bool InputBlocked => s_blocks > 0;
+
+        /// <summary>Blocks (true) or releases (false) the game's input; nested blocks count, so the last release frees it.</summary>
+        public static void BlockInput(bool block) => s_blocks = block ? s_blocks + 1 : Math.Max(0, s_blocks - 1);
 
         /// <summary>A loaded sprite by name, or null.</summary>
         public Sprite GetSprite(string spriteName) =>

@@ -136,14 +136,14 @@ namespace Jotunn.Entities
             LocalizationManager.Instance.Feed(language, key, translation);
         }
 
-        /// <summary>Adds a flat JSON object of token: text; text that is not such an object is logged and ignored.</summary>
+        /// <summary>Adds a flat JSON object of token: text; text that is not such an object throws.</summary>
         public void AddJsonFile(string language, string fileContent)
         {
             var pairs = new List<KeyValuePair<string, string>>();
-            try
+            // A file that can't be read throws to the caller, and nothing of it is added.
+            using (JsonDocument json = JsonDocument.Parse(fileContent ?? string.Empty,
+                new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
             {
-                using JsonDocument json = JsonDocument.Parse(fileContent ?? string.Empty,
-                    new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
                 if (json.RootElement.ValueKind != JsonValueKind.Object) throw new FormatException("the file is not a JSON object");
                 foreach (JsonProperty property in json.RootElement.EnumerateObject())
                 {
@@ -151,11 +151,6 @@ namespace Jotunn.Entities
                         throw new FormatException($"'{property.Name}' is not a text");
                     pairs.Add(new KeyValuePair<string, string>(property.Name, property.Value.GetString()));
                 }
-            }
-            catch (Exception e) when (e is JsonException || e is FormatException)
-            {
-                LocalizationManager.Log.LogWarning($"Could not read a {language} JSON translation: {e.Message}");
-                return;
             }
             AddAll(language, pairs);
         }
@@ -165,33 +160,26 @@ namespace Jotunn.Entities
         {
             var pairs = new List<KeyValuePair<string, string>>();
             string[] lines = (fileContent ?? string.Empty).TrimStart('\uFEFF').Split('\n');
-            try
+            // A line that can't be read throws to the caller, and nothing of the file is added.
+            for (int i = 0; i < lines.Length; i++)
             {
-                for (int i = 0; i < lines.Length; i++)
-                {
-                    string line = lines[i].TrimEnd('\r');
-                    string trimmed = line.Trim();
-                    if (trimmed.Length == 0 || trimmed.StartsWith("#") || trimmed == "---" || trimmed == "...") continue;
-                    if (char.IsWhiteSpace(line[0]))
-                        throw new FormatException($"line {i + 1}: only one level of token: text is read");
+                string line = lines[i].TrimEnd('\r');
+                string trimmed = line.Trim();
+                if (trimmed.Length == 0 || trimmed.StartsWith("#") || trimmed == "---" || trimmed == "...") continue;
+                if (char.IsWhiteSpace(line[0]))
+                    throw new FormatException($"line {i + 1}: only one level of token: text is read");
 
-                    int at = 0;
-                    string key = Scalar(line, ref at, true);
-                    SkipSpaces(line, ref at);
-                    if (at >= line.Length || line[at] != ':') throw new FormatException($"line {i + 1}: no ':' after the token");
-                    at++;
-                    SkipSpaces(line, ref at);
-                    string value = Scalar(line, ref at, false);
-                    SkipSpaces(line, ref at);
-                    if (at < line.Length && line[at] != '#') throw new FormatException($"line {i + 1}: text after the value");
-                    if (value == "|" || value == ">") throw new FormatException($"line {i + 1}: multi-line texts are not read");
-                    pairs.Add(new KeyValuePair<string, string>(key, value));
-                }
-            }
-            catch (FormatException e)
-            {
-                LocalizationManager.Log.LogWarning($"Could not read a {language} YAML translation: {e.Message}");
-                return;
+                int at = 0;
+                string key = Scalar(line, ref at, true);
+                SkipSpaces(line, ref at);
+                if (at >= line.Length || line[at] != ':') throw new FormatException($"line {i + 1}: no ':' after the token");
+                at++;
+                SkipSpaces(line, ref at);
+                string value = Scalar(line, ref at, false);
+                SkipSpaces(line, ref at);
+                if (at < line.Length && line[at] != '#') throw new FormatException($"line {i + 1}: text after the value");
+                if (value == "|" || value == ">") throw new FormatException($"line {i + 1}: multi-line texts are not read");
+                pairs.Add(new KeyValuePair<string, string>(key, value));
             }
             AddAll(language, pairs);
         }

@@ -126,9 +126,8 @@ namespace NorseDemigods
                     if (pair.Key != typeof(Attributes.AttributeInfusedAbilities)) { pair.Value.Demigod = god; god.DynamicAttributes[pair.Key] = pair.Value; }
 
             if (old != null) Progress.LoseLevels(skill, level, Configs.LevelsLostWhenSwitchingDemigod.Value);
-            // The god's effect carries the god's name: the old god's goes, its energy carries over.
-            int carried = Helper.TryGetDemigodStatusEffect(player, out SE_Demigod was) ? was.Energy : 0;
-            if (was != null) player.GetSEMan().RemoveStatusEffect(was);
+            // The god's effect carries the god's name: the old god's goes, and energy starts again from empty.
+            if (Helper.TryGetDemigodStatusEffect(player, out SE_Demigod was)) player.GetSEMan().RemoveStatusEffect(was);
             if (!Helper.TryGetDemigodStatusEffect(player, out SE_Demigod energy))
             {
                 var se = ScriptableObject.CreateInstance<SE_Demigod>();
@@ -138,7 +137,7 @@ namespace NorseDemigods
                 player.GetSEMan().AddStatusEffect(se);
                 Helper.TryGetDemigodStatusEffect(player, out energy);
             }
-            if (energy != null) energy.Energy = old == null ? SE_Demigod.GetMaxEnergy(player) : System.Math.Min(carried, SE_Demigod.GetMaxEnergy(player));
+            if (energy != null) energy.Energy = old == null ? SE_Demigod.GetMaxEnergy(player) : 0;
 
             Demigod.GiveDemigodDefaultAbilities(god);
 

@@ -186,6 +186,9 @@ public class Player : Humanoid
     /// <summary>Building: a tool with build pieces in the right hand.</summary>
     public bool InPlaceMode() => m_rightItem != null && m_rightItem.m_shared.m_buildPieces != null;
 
+    /// <summary>Whether the player acts on input: not while a mod's window blocks the game's input.</summary>
+    public bool TakeInput() => !Jotunn.Managers.GUIManager.InputBlocked;
+
     public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) =>
         m_messages.Add(msg);
 }

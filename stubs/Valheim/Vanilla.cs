@@ -57,6 +57,7 @@ internal static class Vanilla
     private static readonly (string Name, string English)[] Effects =
     {
         ("Lightning", "Shocked"), ("Burning", "Burning"), ("Frost", "Freezing"), ("Poison", "Poisoned"), ("Spirit", "Spirit"),
+        ("SlowFall", "Slow fall"),
         ("Potion_bzerker", "Berserker mead"), ("Potion_health_lingering", "Lingering healing"),
         ("SetEffect_FenringArmor", "Fenris set"), ("SetEffect_BerserkerArmor", "Berserkir set"),
     };

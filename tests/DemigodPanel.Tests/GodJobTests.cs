@@ -18,7 +18,7 @@ namespace DemigodPanel.Tests
             using var game = new Session();
             string first = Ask(game, "the Thunderer", "Thor");
             Assert.Contains("Follow Thor?", first);
-            Assert.Contains("Choosing now costs 10 levels.", first);
+            Assert.Contains("Choosing now lowers your level by 10.", first);
             Assert.Contains("• This uses a Demigod Runestone.", first);
             Assert.Contains("You now follow Thor.", game.Run("click Yes, follow Thor"));
             string abilities = game.Run("frames 5", "show");

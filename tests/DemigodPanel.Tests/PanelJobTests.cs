@@ -48,6 +48,11 @@ namespace DemigodPanel.Tests
             Assert.DoesNotContain("Leave Thor for Kvasir?", back);
             Assert.Contains("DemigodPanel: hidden", Show(game, "key Escape"));
             Assert.Contains("DemigodPanel: hidden", Show(game, "key K", "die"));
+
+            // The open panel holds the game's input: a hotkey casts only once it is closed.
+            game.Run("spawn", "god Thor", "key K", "key Z", "frames 2");
+            Assert.Contains("Energy 10/10", Show(game));
+            Assert.Contains("Energy 9/10", Show(game, "key K", "key Z", "frames 2"));
         }
 
         [Theory]
@@ -83,8 +88,8 @@ namespace DemigodPanel.Tests
         {
             using var game = new Session();
             string perks = Show(game, "god Thor", "key K", "click Perks");
-            foreach (string line in new[] { "Energy 10/10 · +1 every 5 s", "0 heavy pieces worn", "Resists none · weak to none",
-                "3 traits", "0 infusions · god infusion not yet", "4 ways to earn XP", "10 of 10 energy" })
+            foreach (string line in new[] { "Energy 10/10 · +1 every 5 s", "Heavy pieces worn: 0", "Resists none · weak to none",
+                "3 traits", "Infusions: 0 · god infusion not yet", "4 ways to earn XP", "10 of 10 energy" })
                 Assert.Contains(line, perks);
 
             string traits = Show(game, "click Traits");
@@ -167,7 +172,7 @@ namespace DemigodPanel.Tests
             string gear = Show(game, "god " + god, "give " + weapon, "equip " + weapon, "give " + armor, "equip " + armor,
                 "key K", "click Perks", "click Gear");
             foreach (string line in lines) Assert.Contains(line, gear);
-            Assert.Contains("1 heavy pieces worn", gear);
+            Assert.Contains("Heavy pieces worn: 1", gear);
         }
 
         [Fact]
@@ -183,7 +188,9 @@ namespace DemigodPanel.Tests
         public void InfusionHintsFollowTheSpoilerSetting()
         {
             using var game = new Session();
-            Assert.Contains("A hammer's weight in iron", Show(game, "god Thor", "key K", "click Perks", "click Infusions"));
+            string riddles = Show(game, "god Thor", "key K", "click Perks", "click Infusions");
+            foreach (string clue in new[] { "A hammer's weight in iron", "a cold gland and a clear crystal", "steeped in eitr" })
+                Assert.Contains(clue, riddles);
             string spoiled = Show(game, "set 01_-_General/Infusion_Spoilers true", "frames 12");
             Assert.Contains("Infused Hammer\n          - 10 × Iron\n          - 1 × Hard antler\n          Made at the Cauldron.\n          Eat it to infuse your powers.", spoiled);
             Assert.Contains("- 5 × Freeze gland", spoiled);

@@ -184,7 +184,7 @@ namespace NorseDemigods.Attributes
         public static ConfigEntry<float> BonusDamageSpecializedWeapons = Set(15f);
         public static ConfigEntry<float> BonusDamageArrows = Set(10f);
         public static ConfigEntry<float> AoeDamageFactor = Set(50f);
-        public static ConfigEntry<float> StaminaRegenerationWhenWet = Set(50f);
+        public static ConfigEntry<float> StaminaRegenerationWhenWet = Set(150f);
     }
     public class AttributeWaterShield : RosterAttribute<AttributeWaterShield>
     {
