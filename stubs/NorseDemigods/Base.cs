@@ -6,6 +6,8 @@
 //   `static partial void AddGods(List<DemigodDefaults> gods)` of `public static partial class DemigodRoster`
 //   and adds one DemigodDefaults per god (Name, Hidden, Type, DefaultAbilities, DefaultAttributes), in
 //   the order the Pantheon lists them. It runs once, from the plug-in's Awake, after Configs is bound.
+//   Each Awake then sets every god's kit back to the roster's, and an optional Demigods.yaml (DemigodsYaml.cs)
+//   may change it.
 //   Inside a Demigod subclass the simple name `DemigodDefaults` means the static list; write
 //   `global::NorseDemigods.DemigodDefaults` there for the type.
 // - Abilities derive DemigodAbility and set AbilityParameters and Icon in their constructor. Their cost
@@ -59,8 +61,15 @@ namespace NorseDemigods
 
     public class Demigod
     {
-        /// <summary>Every god, hidden ones included; one stable list, filled once.</summary>
-        public static readonly List<global::NorseDemigods.DemigodDefaults> DemigodDefaults = new List<global::NorseDemigods.DemigodDefaults>();
+        /// <summary>
+        /// Every god, hidden ones included: the same gods at each start of the plug-in, in a new list, with their
+        /// kits as shipped or as Demigods.yaml changes them.
+        /// </summary>
+        public static List<global::NorseDemigods.DemigodDefaults> DemigodDefaults = new List<global::NorseDemigods.DemigodDefaults>();
+
+        private static readonly List<global::NorseDemigods.DemigodDefaults> Shipped = new List<global::NorseDemigods.DemigodDefaults>();
+        private static readonly Dictionary<string, (DemigodAbility[], DemigodAttribute[])> ShippedKits =
+            new Dictionary<string, (DemigodAbility[], DemigodAttribute[])>();
 
         // Each player's god.
         internal static readonly Dictionary<Player, Demigod> Gods = new Dictionary<Player, Demigod>();
@@ -73,7 +82,18 @@ namespace NorseDemigods
 
         internal static void BuildDefaults()
         {
-            if (DemigodDefaults.Count == 0) DemigodRoster.Fill(DemigodDefaults);
+            if (Shipped.Count == 0)
+            {
+                DemigodRoster.Fill(Shipped);
+                foreach (var god in Shipped) ShippedKits[god.Name] = (god.DefaultAbilities.ToArray(), god.DefaultAttributes.ToArray());
+            }
+            foreach (var god in Shipped)
+            {
+                god.DefaultAbilities = new List<DemigodAbility>(ShippedKits[god.Name].Item1);
+                god.DefaultAttributes = new List<DemigodAttribute>(ShippedKits[god.Name].Item2);
+            }
+            DemigodsYaml.Apply(Shipped, ShippedKits);
+            DemigodDefaults = new List<global::NorseDemigods.DemigodDefaults>(Shipped);
         }
 
         /// <summary>A live god for the player, with fresh ability and attribute instances.</summary>
