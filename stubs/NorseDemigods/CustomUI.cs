@@ -64,8 +64,6 @@ namespace NorseDemigods
             if (!RunestoneMenuPanel.activeSelf) { RunestoneMenuPanel.SetActive(true); GUIManager.BlockInput(true); }
         }
 
-        internal static bool MenuOpen => RunestoneMenuPanel != null && RunestoneMenuPanel.activeSelf;
-
         public static void RunestoneMenuClose()
         {
             if (RunestoneMenuConfirmationDialogPanel != null) RunestoneMenuConfirmationDialogPanel.SetActive(false);

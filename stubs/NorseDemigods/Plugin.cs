@@ -68,7 +68,7 @@ namespace NorseDemigods
             if (_gifted != me) { _gifted = me; CustomUI.Setup(me); NdItems.GiftRunestone(me); }   // a player came up
             if (Hud.instance != null && CustomUI.EnergyMeterRect == null) CustomUI.BuildMeters();
             CustomUI.UpdateMeters(me);
-            if (Helper.TryGetDemigod(me, out Demigod god) && !me.IsDead() && !CustomUI.MenuOpen && me.TakeInput())
+            if (Helper.TryGetDemigod(me, out Demigod god) && !me.IsDead() && me.TakeInput())   // the open menu blocks input
                 foreach (DemigodAbility ability in new List<DemigodAbility>(god.Abilities.Values))
                     if (Pressed(Key(ability, ZInput.GetButton("Block")))) ability.TryCast();
         }
