@@ -23,6 +23,9 @@ namespace DemigodPanel.Tests
             string gear = game.Run("key K", "click Perks", "click Gear", "show");
             Assert.Contains("Gear", gear);
             Assert.DoesNotContain("Best  Axes, swords and polearms", gear);
+            string growth = game.Run("click Growth", "show");
+            Assert.Contains("Surtr earns XP from:", growth);
+            Assert.DoesNotContain("Your surtlings' hits earn you XP.", growth);
             string card = game.Run("click Pantheon", "click Surtr", "show");
             Assert.Contains("The lord of the Fire realm", card);
             Assert.DoesNotContain("Your surtlings' hits earn you XP.", card);
