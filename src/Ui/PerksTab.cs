@@ -166,7 +166,7 @@ namespace DemigodPanel.Ui
             _sheet.Begin();
             // A null lore entry counts as zero lines, and the summary then uses the plural
             // wording.
-            int levelLines = CountXpLines(_sheet.Render(KitText.LevelText(_god.DemigodName, Texts.Lore(_god.DemigodName, "level"), KitCheck.HasClassOf(_god.DemigodName)) ?? string.Empty));
+            int levelLines = CountXpLines(_sheet.Render(Texts.LevelLore(_god.DemigodName) ?? string.Empty));
             int traits = _god.DefaultAttributes?.Count ?? 0;
 
             // One plain line under each heading, matching the per-ability row summaries.
@@ -645,7 +645,7 @@ namespace DemigodPanel.Ui
         {
             Sb.Clear();
             Sb.Append(Loc.F("$dgp_growth_intro", NdBridge.GodDisplayName(_god.DemigodName))).Append('\n');
-            foreach (string part in _sheet.Render(KitText.LevelText(_god.DemigodName, Texts.Lore(_god.DemigodName, "level"), KitCheck.HasClassOf(_god.DemigodName)) ?? string.Empty).Split('\n'))
+            foreach (string part in _sheet.Render(Texts.LevelLore(_god.DemigodName) ?? string.Empty).Split('\n'))
             {
                 if (part.Length > 0) Sb.Append(UiFonts.Glyph('•', "-")).Append(' ').Append(part).Append('\n');
             }

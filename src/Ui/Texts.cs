@@ -36,6 +36,9 @@ namespace DemigodPanel.Ui
             return Loc.Missing(val) || val == token ? null : val;
         }
 
+        // The level lore without the lines of powers a changed kit no longer has.
+        public static string LevelLore(string godKey) => KitText.LevelText(godKey, Lore(godKey, "level"), KitCheck.HasClassOf(godKey));
+
         public static string KindLabel(DemigodAbility ability)
         {
             switch (AbilityView.Kind(ability))
@@ -329,7 +332,7 @@ namespace DemigodPanel.Ui
                 Section(body, "$dgp_weaknesses", sheet.Render(Lore(key, "weaknesses") ?? string.Empty),
                     UiFonts.Glyph('–', "-"), WeaknessHex);
                 // The level line takes the cap too, below the lore's own text.
-                Section(body, "$dgp_level_section", AppendCap(sheet.Render(KitText.LevelText(key, Lore(key, "level"), KitCheck.HasClassOf(key)) ?? string.Empty), sheet),
+                Section(body, "$dgp_level_section", AppendCap(sheet.Render(LevelLore(key) ?? string.Empty), sheet),
                     dash, IceHex);
             }
             else
