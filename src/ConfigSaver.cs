@@ -169,6 +169,8 @@ namespace DemigodPanel
             catch (Exception e)
             {
                 Plugin.Log.LogWarning($"Could not save {Path.GetFileName(p.File.ConfigFilePath)}: {e.Message}");
+                // An I/O error, such as a briefly locked file, is requested again as on the worker.
+                if (e is IOException) Request(p.File, p.Written);
             }
         }
     }

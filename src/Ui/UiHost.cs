@@ -504,12 +504,12 @@ namespace DemigodPanel.Ui
                 // Passes no player and zero time so the companion and meter parts can clear
                 // themselves while disabled.
                 try { _companions.Update(null, null, NdEvents.Version, 0f); }
-                catch (Exception ex) { _companionsGuard.Fail(ex); }
+                catch (Exception ex) { CompanionsFailed(ex); }
             }
             if (_metersGuard.Ready)
             {
                 try { _meters.Update(null, null, 0f); }
-                catch (Exception ex) { _metersGuard.Fail(ex); }
+                catch (Exception ex) { MetersFailed(ex); }
             }
         }
 
