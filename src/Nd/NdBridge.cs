@@ -29,7 +29,7 @@ namespace DemigodPanel.Nd
         /// </summary>
         public static int GodsGeneration { get; private set; }
 
-        // The god picker (issue #13). Bound by reflection -- ND's methods are private.
+        // The god picker. Bound by reflection -- ND's methods are private.
         private static FieldInfo _menuPage, _menuPanel, _confirmPanel;
         /// <summary>
         /// Bound to ND's private static menu methods; both stay null when binding fails.
@@ -69,7 +69,7 @@ namespace DemigodPanel.Nd
                                       "Choosing and changing gods from the panel is disabled.");
         }
 
-        // ---- The infusion recipes (issue #14) -----------------------------------------
+        // ---- The infusion recipes -----------------------------------------
         // Read from ObjectDB's recipes: the item, its ingredients and its crafting station.
 
         public static bool TryInfusionRecipe(string prefab, out string item, out List<(string name, int amount)> ingredients,
@@ -238,7 +238,7 @@ namespace DemigodPanel.Nd
             return Logic.ModFactors.From(NdSettings.Instance, liquidFrost, morgenHeart);
         }
 
-        // ---- Switching (issue #13) -----------------------------------------------
+        // ---- Switching -----------------------------------------------
 
         /// <summary>How many levels a switch costs, per ND's setting.</summary>
         public static int LevelsLostOnSwitch =>
@@ -275,7 +275,7 @@ namespace DemigodPanel.Nd
             return false;
         }
 
-        // ---- The skill cap: LIVE, off the player's own trophies (issue #11) ------
+        // ---- The skill cap: LIVE, off the player's own trophies ------
 
         private static string[] _capTrophies;
 
@@ -322,14 +322,14 @@ namespace DemigodPanel.Nd
             return item != null ? Loc.T(item.m_itemData.m_shared.m_name) : tiers[tier].BossName;
         }
 
-        // ---- The gods (the picker, issue #13) -------------------------------------
+        // ---- The gods (the picker) -------------------------------------
         // ND's own list of what can be chosen: its demigod defaults, minus the hidden
         // ones, marked with its disabled list.
 
         private static readonly List<GodInfo> _gods = new List<GodInfo>();
 
         // Rebuilt only when ND's god list or its disabled list changes -- not on
-        // every redraw of the god popup (issue #257). The disabled list is checked
+        // every redraw of the god popup. The disabled list is checked
         // anyway, since admins can edit it at runtime.
         private static int _godsBuiltFor = -1;
 
@@ -462,7 +462,7 @@ namespace DemigodPanel.Nd
         public static bool NdMenuOpen => _menuPanel != null
             && _menuPanel.GetValue(null) is GameObject p && p != null && p.activeSelf;
 
-        /// <summary>Close ND's picker -- the ask from issue #19: a god panel never lands under the menu.</summary>
+        /// <summary>Close ND's picker -- a god panel never lands under the menu.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CloseNdMenu() => CustomUI.RunestoneMenuClose();
 

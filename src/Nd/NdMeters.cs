@@ -10,7 +10,7 @@ namespace DemigodPanel.Nd
 {
     /// <summary>
     /// Norse Demigods' meter boxes and their position settings -- what the HUD
-    /// meter (issue #7) works with.
+    /// meter works with.
     /// </summary>
     internal static class NdMeters
     {
@@ -58,7 +58,7 @@ namespace DemigodPanel.Nd
             ConfigSaver.Request(cfg);
         }
 
-        // ---- Ownership transfer (issue #7a) --------------------------------------
+        // ---- Ownership transfer --------------------------------------
         // Where the meters are OURS, ND's own boxes are parked out of sight.
 
         /// <summary>Where the meters are ours and the HUD is running -- ND's keep their data, not their pixels.</summary>
