@@ -30,17 +30,6 @@ namespace DemigodPanel.Logic
         Movement = 1 << 8,
         DamageExcess = 1 << 9,
         HealingExcess = 1 << 10,
-        // The names ModifierTable's maps use for the same bits.
-        DamageSum = DamageFlat,
-        Resist = Healing,
-        Knockback = HealingFlat,
-        Backstab = SummonDamage,
-        Effect = SummonHealth,
-        Attribute = AttackSpeed,
-        Category = Jump,
-        Global = Movement,
-        Absorb = DamageExcess,
-        SpellDamage = HealingExcess,
     }
 
     /// <summary>

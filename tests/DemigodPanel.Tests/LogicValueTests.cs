@@ -133,9 +133,9 @@ namespace DemigodPanel.Tests
         }
 
         [Theory]
-        [InlineData("AbilityBomb.BaseDamage", 100, 180)]                   // DamageSum: server damage and Frost
-        [InlineData("AbilityHolyHeal.HealAmountAtBaseLevel", 100, 132)]    // Knockback: server healing and Frost healing
-        [InlineData("AttributeSneaky.BackstabBonusModifier", 130, 145)]    // override Absorb: only the excess over 100
+        [InlineData("AbilityBomb.BaseDamage", 100, 180)]                   // DamageFlat: server damage and Frost
+        [InlineData("AbilityHolyHeal.HealAmountAtBaseLevel", 100, 132)]    // HealingFlat: server healing and Frost healing
+        [InlineData("AttributeSneaky.BackstabBonusModifier", 130, 145)]    // override DamageExcess: only the excess over 100
         [InlineData("AbilityWolf.HealthCoefficient", 2, 2)]                // override None: untouched
         public void PlainSettingTakesItsTableKind(string id, double raw, double shown)
         {
