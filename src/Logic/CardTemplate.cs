@@ -231,16 +231,16 @@ public static class CardTemplate
 
         sb.Append(string.Format(text.Now, NumberFormat.Format(now, unit), level));
 
-        if (level < 100f && Values.TryEvaluate(id, source, context.AtLevel(level + 1), out var next))
+        if (level < XpMath.MaxLevel && Values.TryEvaluate(id, source, context.AtLevel(level + 1), out var next))
             sb.Append('\n').Append(string.Format(text.Next, NumberFormat.Format(next, unit)));
 
         // The value at level 100, unless the next level already is 100.
-        if (level + 1 < 100f && Values.TryEvaluate(id, source, context.AtLevel(100), out var top))
+        if (level + 1 < XpMath.MaxLevel && Values.TryEvaluate(id, source, context.AtLevel(100), out var top))
             sb.Append('\n').Append(string.Format(text.AtMax, NumberFormat.Format(top, unit)));
 
         // The capped row shows only at or above the cap, below 100, and when a trophy name is
         // given.
-        if (capLevel > 0 && level >= capLevel && level < 100f && !string.IsNullOrEmpty(trophy))
+        if (capLevel > 0 && level >= capLevel && level < XpMath.MaxLevel && !string.IsNullOrEmpty(trophy))
             sb.Append('\n').Append(string.Format(text.Capped, capLevel, trophy));
 
         if (!string.IsNullOrEmpty(text.Boosted))

@@ -413,7 +413,7 @@ namespace DemigodPanel.Ui
             float level = NdBridge.Level(player);
             int lvl = Mathf.FloorToInt(level);
 
-            if (raw < 100f) SetXpFill(XpMath.Percent(raw, acc));
+            if (raw < XpMath.MaxLevel) SetXpFill(XpMath.Percent(raw, acc));
 
             int trophies = player != null ? player.m_trophies.Count : 0;
 
@@ -449,7 +449,7 @@ namespace DemigodPanel.Ui
             _change.gameObject.SetActive(_tab != TabPantheon);
 
             Set(_levelText, Loc.F("$dgp_level", lvl));
-            if (raw >= 100f) { SetXpFill(1f); Set(_xpText, Loc.T("$dgp_xp_max")); }
+            if (raw >= XpMath.MaxLevel) { SetXpFill(1f); Set(_xpText, Loc.T("$dgp_xp_max")); }
             else Set(_xpText, Loc.F("$dgp_xp", Mathf.FloorToInt(acc), Mathf.CeilToInt(XpMath.Requirement(raw))));
 
             var cap = CapLine(player, level, raw, out bool capped);
@@ -486,7 +486,7 @@ namespace DemigodPanel.Ui
         internal static string CapLine(Player player, float level, float rawLevel, out bool capped)
         {
             capped = false;
-            if (rawLevel >= 100f) return Loc.T("$dgp_peak");
+            if (rawLevel >= XpMath.MaxLevel) return Loc.T("$dgp_peak");
             var state = NdBridge.Cap(player, level);
             if (state.Cap <= 0) return Loc.T("$dgp_cap_none");
 

@@ -57,7 +57,7 @@ namespace DemigodPanel.Ui
       float now = NdBridge.Level(player);
       level = Mathf.FloorToInt(now);
       // Raw level 100 is full, so the bar reads as complete and the cap check is skipped.
-      atMax = rawLevel >= 100f;
+      atMax = rawLevel >= Logic.XpMath.MaxLevel;
       fraction = atMax ? 1f : Logic.XpMath.Percent(rawLevel, rawFactor);
 
       // A null player counts as zero trophies, so the cache key stays valid.

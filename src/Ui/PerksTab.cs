@@ -303,7 +303,7 @@ namespace DemigodPanel.Ui
             Sb.Append(Mathf.FloorToInt(level)).Append('\n');
             // At raw level 100 and above no further requirement exists, so the XP line is left
             // out.
-            if (rawLevel < 100f)
+            if (rawLevel < XpMath.MaxLevel)
             {
                 Sb.Append(Loc.T("$dgp_vitals_xp")).Append(": ")
                   .Append(Loc.F("$dgp_xp", Mathf.FloorToInt(acc), Mathf.CeilToInt(XpMath.Requirement(rawLevel))))
@@ -650,7 +650,7 @@ namespace DemigodPanel.Ui
                 if (part.Length > 0) Sb.Append(UiFonts.Glyph('•', "-")).Append(' ').Append(part).Append('\n');
             }
             // Only while he is still learning; past 100 there is no next level to quote.
-            if (rawLevel < 100f)
+            if (rawLevel < XpMath.MaxLevel)
             {
                 Sb.Append('\n').Append(Loc.F("$dgp_growth_next",
                     Mathf.CeilToInt(XpMath.Requirement(rawLevel)))).Append('\n');

@@ -255,7 +255,7 @@ namespace DemigodPanel.Ui
             Sb.Clear();
             Sb.Append("<color=#").Append(OrangeHex).Append('>')
                 .Append(Loc.F("$dgp_level", Mathf.FloorToInt(level))).Append("</color>\n");
-            Sb.Append(skill >= 100f
+            Sb.Append(skill >= XpMath.MaxLevel
                     ? Loc.T("$dgp_xp_max")
                     : Loc.F("$dgp_xp", Mathf.FloorToInt(accumulator), Mathf.CeilToInt(XpMath.Requirement(skill))))
                 .Append("\n\n");
