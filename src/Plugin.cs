@@ -28,9 +28,9 @@ namespace DemigodPanel
     [BepInPlugin(Guid, Name, Version)]
     [BepInDependency(Jotunn.Main.ModGuid,
         BepInDependency.DependencyFlags.HardDependency)]
-    [BepInDependency("NorseDemigods",
-        "1.8.0")]
-    [BepInDependency("treextr.pathofvalheiman", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(NdBridge.NdGuid,
+        NdBridge.NdMinVersion)]
+    [BepInDependency(PovTree.PovGuid, BepInDependency.DependencyFlags.SoftDependency)]
     [NetworkCompatibility(CompatibilityLevel.NotEnforced,
         VersionStrictness.None)]
     public sealed class Plugin : BaseUnityPlugin
@@ -435,7 +435,7 @@ namespace DemigodPanel
 
         private static void CheckNdVersion()
         {
-            if (Chainloader.PluginInfos.TryGetValue("NorseDemigods", out PluginInfo ndInfo))
+            if (Chainloader.PluginInfos.TryGetValue(NdBridge.NdGuid, out PluginInfo ndInfo))
             {
                 Version v = ndInfo.Metadata.Version;
                 // Only 1.8.x passes silently. Any other major or minor version logs a warning but

@@ -119,7 +119,7 @@ public sealed class GearGuideResult
 public static class GearGuide
 {
     /// <summary>
-    /// Unused skill ids kept next to GearIds, which has no blocking or blood magic entry.
+    /// Skill ids kept next to GearIds, which has no blocking or blood magic entry.
     /// </summary>
     private const int Blocking = 6;
     private const int BloodMagic = 10;
@@ -154,23 +154,23 @@ public static class GearGuide
     // The rows the guide names, by the game's skill id and item type.
     public static readonly WeaponFamily[] Families =
     {
-        new WeaponFamily("$dgp_fam_swords", P(1, 3), P(1, 14)),
-        new WeaponFamily("$dgp_fam_axes", P(7, 3), P(7, 14)),
-        new WeaponFamily("$dgp_fam_clubs", P(3, 3), P(3, 14)),
+        new WeaponFamily("$dgp_fam_swords", P(GearIds.Swords, GearIds.OneHanded), P(GearIds.Swords, GearIds.TwoHanded)),
+        new WeaponFamily("$dgp_fam_axes", P(GearIds.Axes, GearIds.OneHanded), P(GearIds.Axes, GearIds.TwoHanded)),
+        new WeaponFamily("$dgp_fam_clubs", P(GearIds.Clubs, GearIds.OneHanded), P(GearIds.Clubs, GearIds.TwoHanded)),
         new WeaponFamily("$dgp_fam_polearms",
-            P(4, 14),
-            new WeaponProbe { Skill = 4, ItemType = 14, Himminafl = true }),
-        new WeaponFamily("$dgp_fam_spears", P(5, 3)),
-        new WeaponFamily("$dgp_fam_knives", P(2, 3), P(2, 14)),
-        new WeaponFamily("$dgp_fam_fists", P(11, 14)),
-        new WeaponFamily("$dgp_fam_bows", P(8, 4)),
-        new WeaponFamily("$dgp_fam_crossbows", P(14, 4)),
+            P(GearIds.Polearms, GearIds.TwoHanded),
+            new WeaponProbe { Skill = GearIds.Polearms, ItemType = GearIds.TwoHanded, Himminafl = true }),
+        new WeaponFamily("$dgp_fam_spears", P(GearIds.Spears, GearIds.OneHanded)),
+        new WeaponFamily("$dgp_fam_knives", P(GearIds.Knives, GearIds.OneHanded), P(GearIds.Knives, GearIds.TwoHanded)),
+        new WeaponFamily("$dgp_fam_fists", P(GearIds.Unarmed, GearIds.TwoHanded)),
+        new WeaponFamily("$dgp_fam_bows", P(GearIds.Bows, GearIds.Bow)),
+        new WeaponFamily("$dgp_fam_crossbows", P(GearIds.Crossbows, GearIds.Bow)),
         new WeaponFamily("$dgp_fam_staffs",
-            P(9, 14), new WeaponProbe { Skill = 9, ItemType = 14, FrostStaff = true },
-            new WeaponProbe { Skill = 9, ItemType = 22, FrostStaff = true },
-            P(10, 14), P(10, 22)),
-        new WeaponFamily("$dgp_fam_pickaxes", P(12, 14)),
-        new WeaponFamily("$dgp_fam_shields", P(6, 5)),
+            P(GearIds.ElementalMagic, GearIds.TwoHanded), new WeaponProbe { Skill = GearIds.ElementalMagic, ItemType = GearIds.TwoHanded, FrostStaff = true },
+            new WeaponProbe { Skill = GearIds.ElementalMagic, ItemType = GearIds.TwoHandedLeft, FrostStaff = true },
+            P(BloodMagic, GearIds.TwoHanded), P(BloodMagic, GearIds.TwoHandedLeft)),
+        new WeaponFamily("$dgp_fam_pickaxes", P(GearIds.Pickaxes, GearIds.TwoHanded)),
+        new WeaponFamily("$dgp_fam_shields", P(Blocking, GearIds.Shield)),
     };
 
     private static bool Touched(GodGear gear, WeaponFamily family, bool noSpeed)

@@ -395,7 +395,7 @@ namespace DemigodPanel.Ui
             box.anchoredPosition = new Vector2(x, -22f);
 
             // The disc sits inside the ring's edge; background and glow reach a little past the box.
-            float rim = size * 0.0711f;
+            float rim = size * SlotArt.IconInset;
             // Negative inset: the background and the glow reach one sixteenth of the size past
             // each edge, so 4 units on a 64 slot.
             float cutter = -size * 0.125f * 0.5f;

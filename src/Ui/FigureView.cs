@@ -39,7 +39,7 @@ namespace DemigodPanel.Ui
 
             Image stage = UiKit.Image(frame.transform, "PortraitWindow", UiKit.White, new Color(0.16f, 0.12f, 0.1f), false);
             stage.gameObject.AddComponent<RectMask2D>();
-            UiKit.Fill(stage.rectTransform, 3f);
+            UiKit.Fill(stage.rectTransform, FrameBorder);
 
             _window = new Vector2(w - 60f - 2f * FrameBorder, FrameH - 2f * FrameBorder);
             _portrait = UiKit.Image(stage.transform, "Portrait", null, Color.white, false);
