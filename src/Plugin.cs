@@ -48,7 +48,7 @@ namespace DemigodPanel
         internal const string DiagnosticsSection = "06 - Diagnostics";
 
         internal static Plugin Instance { get; private set; }
-        internal static new ManualLogSource Log { get; private set; }
+        internal static ManualLogSource Log { get; private set; }
 
         // ---- config ----
         internal static ConfigEntry<bool> Enabled;

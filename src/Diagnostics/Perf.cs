@@ -241,7 +241,7 @@ namespace DemigodPanel.Diagnostics
             {
                 // Two counters packed into one value: the invocation identifier and a ZDO's identifier.
                 int rpc = (ZRoutedRpc.instance != null ? ZRoutedRpc.instance.m_rpcMsgID : 0) - _ndRpc;
-                uint zdo = (uint)(ZDOMan.instance != null ? (int)ZDOMan.instance.m_nextUid : 0) - _ndZdo;
+                uint zdo = (ZDOMan.instance != null ? ZDOMan.instance.m_nextUid : 0) - _ndZdo;
                 // The ZDO half is unsigned so it does not sign-extend over the message half.
                 return ((long)rpc << 32) | zdo;
             }
@@ -294,7 +294,7 @@ namespace DemigodPanel.Diagnostics
             try
             {
                 int rpc = ZRoutedRpc.instance != null ? ZRoutedRpc.instance.m_rpcMsgID : 0;
-                uint zdo = (uint)(ZDOMan.instance != null ? (int)ZDOMan.instance.m_nextUid : 0);
+                uint zdo = ZDOMan.instance != null ? ZDOMan.instance.m_nextUid : 0;
                 return ((long)rpc << 32) | zdo;
             }
             catch (Exception ex)
@@ -466,7 +466,7 @@ namespace DemigodPanel.Diagnostics
         private static float P95(int i)
         {
             // Ring order does not matter, since the filled slots are copied and sorted.
-            int n = (int)Math.Min(Calls[i], (long)SampleCount);
+            int n = (int)Math.Min(Calls[i], SampleCount);
             if (n == 0)
             {
                 return 0f;

@@ -158,7 +158,7 @@ namespace DemigodPanel.Ui
             {
                 string body = Topics[i] == "cap" ? CapLadder(player, level)
                     : _sheet.Render(Loc.T("$dgp_basics_" + Topics[i]));
-                ((TMP_Text)_bodies[i]).text = NumberStyle.Tint(
+                _bodies[i].text = NumberStyle.Tint(
                     Texts.Header(Loc.T("$dgp_basics_" + Topics[i] + "_h"))
                     + "\n" + body);
                 // Icons are looked up once. A topic whose lookup gave null is tried again on the

@@ -245,29 +245,29 @@ internal sealed class LayoutOverlay
     /// </summary>
     private int Stamp()
     {
-        var toggle = (_bar.Version * 31 + (_bar.Root != null ? 1 : 0)) * 31 + (NdMeters.OursReplaceNd ? 1 : 0);
+        var hash = (_bar.Version * 31 + (_bar.Root != null ? 1 : 0)) * 31 + (NdMeters.OursReplaceNd ? 1 : 0);
 
         var companion = _companions.Root;
-        var parts = toggle * 31 + (companion != null ? companion.sizeDelta.GetHashCode() : 0);
+        hash = hash * 31 + (companion != null ? companion.sizeDelta.GetHashCode() : 0);
 
-        parts = ((((parts * 31 + Plugin.CompanionsOffset.Value.GetHashCode()) * 31
+        hash = ((((hash * 31 + Plugin.CompanionsOffset.Value.GetHashCode()) * 31
                     + Plugin.CompanionsScale.Value.GetHashCode()) * 31
                    + Plugin.MetersOffset.Value.GetHashCode()) * 31
                   + Plugin.MetersScale.Value.GetHashCode()) * 31
                  + (_meters.Root != null ? 1 : 0) + (_meters.EnergyRect != null ? 2 : 0) + (_meters.XpRect != null ? 4 : 0);
 
         var meters = _meters.Root;
-        var sizes = parts * 31 + (meters != null ? meters.sizeDelta.GetHashCode() : 0);
-        var bar = sizes * 31 + Plugin.BarOffset.Value.GetHashCode();
-        var pos = bar * 31 + Plugin.BarScale.Value.GetHashCode();
+        hash = hash * 31 + (meters != null ? meters.sizeDelta.GetHashCode() : 0);
+        hash = hash * 31 + Plugin.BarOffset.Value.GetHashCode();
+        hash = hash * 31 + Plugin.BarScale.Value.GetHashCode();
 
         var energy = NdMeters.Energy;
-        var a = pos * 31 + (energy != null ? energy.GetInstanceID() : 0);
+        hash = hash * 31 + (energy != null ? energy.GetInstanceID() : 0);
         var pet = NdMeters.Pet;
-        var b = a * 31 + (pet != null ? pet.GetInstanceID() : 0);
-        var ca = b * 31 + (NdMeters.EnergyPosition != null ? NdMeters.EnergyPosition.Value.GetHashCode() : 0);
-        var cb = ca * 31 + (NdMeters.PetPosition != null ? NdMeters.PetPosition.Value.GetHashCode() : 0);
-        return (cb * 31 + Screen.width) * 31 + Screen.height; // change the resolution while open
+        hash = hash * 31 + (pet != null ? pet.GetInstanceID() : 0);
+        hash = hash * 31 + (NdMeters.EnergyPosition != null ? NdMeters.EnergyPosition.Value.GetHashCode() : 0);
+        hash = hash * 31 + (NdMeters.PetPosition != null ? NdMeters.PetPosition.Value.GetHashCode() : 0);
+        return (hash * 31 + Screen.width) * 31 + Screen.height; // change the resolution while open
     }
 
     /// <summary>
