@@ -218,7 +218,7 @@ namespace DemigodPanel.Nd
         // a theme's name from ShippedKits.ThemeNames, or its number
         private static string ThemeName( string cls, int value ) { string[] names; return ShippedKits.ThemeNames.TryGetValue( cls, out names ) ? Name( names, value ) : value.ToString( CultureInfo.InvariantCulture ); }
 
-        private static FieldInfo Fields( Type type, string name )
+        private static FieldInfo Field( Type type, string name )
         {
             // This matches by exact, case-sensitive name, over public instance fields only.
             foreach( FieldInfo f in AllFields( type ) ) if( f.Name == name ) return f;
@@ -234,7 +234,7 @@ namespace DemigodPanel.Nd
         private static string Property( object props, string name )
         {
             if( props == null ) return null;
-            FieldInfo f = Fields( props.GetType(), name );
+            FieldInfo f = Field( props.GetType(), name );
             // A field that is absent or holds null gives null.
             return f == null ? null : f.GetValue( props ) == null ? null : f.GetValue( props ).ToString();
         }

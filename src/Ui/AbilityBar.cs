@@ -398,8 +398,8 @@ namespace DemigodPanel.Ui
             float rim = size * SlotArt.IconInset;
             // Negative inset: the background and the glow reach one sixteenth of the size past
             // each edge, so 4 units on a 64 slot.
-            float cutter = -size * 0.125f * 0.5f;
-            UiKit.Fill(UiKit.Image(box, "Bg", SlotArt.Back, Color.white).rectTransform, cutter);
+            float outset = -size * 0.125f * 0.5f;
+            UiKit.Fill(UiKit.Image(box, "Bg", SlotArt.Back, Color.white).rectTransform, outset);
             Image icon = UiKit.Image(box, "Icon",
                 Nd.AbilityView.Icon(ability, null), Color.white);
             icon.preserveAspect = true;
@@ -427,16 +427,16 @@ namespace DemigodPanel.Ui
             UiKit.Fill(UiKit.Image(live, "Ring", SlotArt.Ring, Color.white).rectTransform, 0f);
             // A glow around the slot while the ability's effect is on.
             Image active = UiKit.Image(live, "Active", SlotArt.Glow, Color.white);
-            UiKit.Fill(active.rectTransform, cutter);
+            UiKit.Fill(active.rectTransform, outset);
             active.enabled = false;
             TMP_Text seconds = UiKit.Tmp(live, "Seconds", string.Empty,
                 small ? 17f : 24f, Color.white, TextAlignmentOptions.Center, 0f, 0f, size, size);
             // The key label shrinks to fit; the size above is its ceiling.
-            TMP_Text levelLabel = UiKit.Tmp(box, "Key", Nd.AbilityView.KeyLabelOf(ability),
+            TMP_Text keyLabel = UiKit.Tmp(box, "Key", Nd.AbilityView.KeyLabelOf(ability),
                 small ? 11f : 13f, UiKit.Gold, TextAlignmentOptions.Top, -12f, size + 1f, size + 24f, 16f);
-            levelLabel.enableAutoSizing = true;
-            levelLabel.fontSizeMin = 7f;
-            levelLabel.fontSizeMax = small ? 11f : 13f;
+            keyLabel.enableAutoSizing = true;
+            keyLabel.fontSizeMin = 7f;
+            keyLabel.fontSizeMax = small ? 11f : 13f;
             // The energy cost on a badge in the top right corner, big slots only, fed by RefreshCosts.
             TMP_Text costLabel = null;
             Image costBadge = null;

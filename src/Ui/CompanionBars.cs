@@ -256,19 +256,19 @@ namespace DemigodPanel.Ui
             // below, so it shows even with no skeletons left.
             if (ghost)
             {
-                var grow = RowFor(Kind.Ghost, minions, god, "Ghost", GhostColor);
+                var ghostRow = RowFor(Kind.Ghost, minions, god, "Ghost", GhostColor);
                 // Computed before the null check, so this runs for every tick the ghost exists.
                 var gp = Mathf.CeilToInt(g.GetHealthPercentage() * 100f);
-                if (grow == null)
+                if (ghostRow == null)
                 {
                     // Clears the flag so the caller sets no Ghost bit for a row that does not
                     // exist.
                     ghost = false;
                 }
-                else if (gp != grow.A)
+                else if (gp != ghostRow.A)
                 {
-                    grow.A = gp;
-                    grow.Bar.Set(gp / 100f, Loc.F("$dgp_pet_health", Loc.T("$dgp_pet_ghost"), gp));
+                    ghostRow.A = gp;
+                    ghostRow.Bar.Set(gp / 100f, Loc.F("$dgp_pet_health", Loc.T("$dgp_pet_ghost"), gp));
                 }
             }
 

@@ -136,7 +136,7 @@ namespace DemigodPanel.Ui
             const float footer = ContentY + ContentH + 14f;          // 724
 
             _levelText = UiKit.Text(t, string.Empty, 22, UiKit.Orange, TextAnchor.MiddleLeft,
-                LeftX, footer, 200f, LeftX, true);
+                LeftX, footer, 200f, 30f, true);
 
             // ornate bar when HudBar can be built; the flat bar otherwise
             _xpBar = HudBar.Create(t, "XpBar", HudBar.FillWidthFor(904f), 26f, 16f);
@@ -148,7 +148,7 @@ namespace DemigodPanel.Ui
                 r.anchoredPosition = new Vector2(LeftX + 198f, -(footer + 15f));
                 _xpBar.SetColor(ElementColors.Xp);
                 _xpText = UiKit.Text(t, string.Empty, 18, Color.white, TextAnchor.MiddleRight,
-                    Width - LeftX - 230f, footer, 230f, LeftX, true);
+                    Width - LeftX - 230f, footer, 230f, 30f, true);
                 _capText = UiKit.Text(t, string.Empty, 16, UiKit.Muted, TextAnchor.MiddleCenter,
                     LeftX, footer + 36f, Width - 2 * LeftX, 26f);
                 return;
@@ -164,7 +164,7 @@ namespace DemigodPanel.Ui
             _xpFill.fillAmount = 0f;
             UiKit.Fill(_xpFill.rectTransform, 1f);
             _xpText = UiKit.Text(t, string.Empty, 18, Color.white, TextAnchor.MiddleRight,
-                Width - LeftX - 230f, footer, 230f, LeftX, true);
+                Width - LeftX - 230f, footer, 230f, 30f, true);
             _capText = UiKit.Text(t, string.Empty, 16, UiKit.Muted, TextAnchor.MiddleCenter,
                 LeftX, footer + 36f, Width - 2 * LeftX, 26f);
         }
@@ -551,10 +551,10 @@ namespace DemigodPanel.Ui
 
         private void Become(GodInfo god)
         {
-            if (!NdBridge.Become(god, out var needsSacredOffering, out bool depleted))
+            if (!NdBridge.Become(god, out var error, out bool ndCalled))
             {
                 var player = Player.m_localPlayer;
-                if (player != null) player.Message(MessageHud.MessageType.Center, Loc.T(needsSacredOffering), 0, null);
+                if (player != null) player.Message(MessageHud.MessageType.Center, Loc.T(error), 0, null);
                 return;
             }
             NdEvents.MarkChanged();

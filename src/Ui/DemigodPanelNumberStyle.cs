@@ -68,8 +68,8 @@ internal sealed class NumberSheet
         // switching.
         if (asOtherGod && NdBridge.GodOf(player) != null)
         {
-            NdBridge.AfterSwitch(player, out int fed, out _);
-            level = fed;
+            NdBridge.AfterSwitch(player, out int after, out _);
+            level = after;
         }
         // The level is floored; infusion never counts for another god's sheet.
         Context = new ValueContext(Mathf.Floor(level),

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace DemigodPanel.Ui
 {
-  // Personal armour and weapon notes from src/Logic/GearRules.cs, drawn in the panel's own colours.
+  // Personal armour and weapon notes from GearRules in src/Logic/GodGear.cs, drawn in the panel's own colours.
   internal static class GearNotes
   {
     private static readonly string Green = UiKit.Hex(new Color(0.62f, 0.86f, 0.50f));
@@ -107,7 +107,7 @@ namespace DemigodPanel.Ui
       // HeavyPieces has to run before that hint.
       IReadOnlyList<ArmorOutcome> outcomes = GearRules.Armor(gear, state);
 
-      bool heavyBan = false, sealVow = false, overWeight = false;
+      bool heavyBan = false, setVow = false, tooLight = false;
 
       // Only rules that are not active raise a flag. Every need other than NoHeavy and TwoHeavy is
       // counted as a set vow.
@@ -118,8 +118,8 @@ namespace DemigodPanel.Ui
         switch (o.Rule.Need)
         {
           case ArmorNeed.NoHeavy: heavyBan = true; break;
-          case ArmorNeed.TwoHeavy: overWeight = true; break;
-          default: sealVow = true; break;
+          case ArmorNeed.TwoHeavy: tooLight = true; break;
+          default: setVow = true; break;
         }
       }
 
@@ -155,7 +155,7 @@ namespace DemigodPanel.Ui
       // when no ban hint is.
       if (heavyBan && Names.Count > 0)
         Line(sb, Ice, Mark('→', ">"), Loc.F("$dgp_gear_swap_heavy", string.Join(", ", Names)), headline: false);
-      else if (overWeight)
+      else if (tooLight)
       {
         // For example, wearing no heavy pieces gives 2 - 0 = 2, so the plural string is used. With
         // one piece it is 1, so the singular form is used.
@@ -164,7 +164,7 @@ namespace DemigodPanel.Ui
       }
 
       // The set hint is skipped when either set effect is already running.
-      if (sealVow && !state.FenrisSet && !state.BerserkerSet)
+      if (setVow && !state.FenrisSet && !state.BerserkerSet)
         Line(sb, Ice, Mark('→', ">"), Loc.T("$dgp_gear_set"), headline: false);
 
       sb.Append("</indent>\n");

@@ -275,14 +275,14 @@ internal sealed class LayoutOverlay
     /// </summary>
     private void Sync()
     {
-        var positions = NdMeters.OursReplaceNd; // the one thing the two arrangements disagree on
+        var oursReplaceNd = NdMeters.OursReplaceNd; // the one thing the two arrangements disagree on
 
         SyncProxy(_proxies[(int)Part.Bar], _bar.Root, _bar.Bounds); // the bounds, not the sprites
         // While ours replace nd's meters, theirs are not offered and ours are.
-        SyncProxy(_proxies[(int)Part.Energy], positions ? null : NdMeters.Energy);
-        SyncProxy(_proxies[(int)Part.Pets], positions ? null : NdMeters.Pet);
-        SyncProxy(_proxies[(int)Part.Companions], positions ? _companions.Root : null);
-        SyncProxy(_proxies[(int)Part.Meters], positions ? _meters.Root : null);
+        SyncProxy(_proxies[(int)Part.Energy], oursReplaceNd ? null : NdMeters.Energy);
+        SyncProxy(_proxies[(int)Part.Pets], oursReplaceNd ? null : NdMeters.Pet);
+        SyncProxy(_proxies[(int)Part.Companions], oursReplaceNd ? _companions.Root : null);
+        SyncProxy(_proxies[(int)Part.Meters], oursReplaceNd ? _meters.Root : null);
 
         SyncTips();
     }

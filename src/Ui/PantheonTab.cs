@@ -46,7 +46,7 @@ namespace DemigodPanel.Ui
             UiKit.Inset(root, "LeftBg", 30, 190, 430, 520);
 
             UiKit.Text(root, Loc.T("$dgp_pantheon_intro"), 14, UiKit.Muted, TextAnchor.UpperLeft,
-                RowH, 200, 402, 22, false, false, false);
+                44, 200, 402, 22, false, false, false);
 
             _list = UiKit.ScrollList(root, 30, 226, 430, 480, 88, out _listScroll);
 

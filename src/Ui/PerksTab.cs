@@ -446,7 +446,7 @@ namespace DemigodPanel.Ui
         /// The damage types, each with its accessor. Shared by the totals line and the detail
         /// page so the two can never drift apart.
         /// </summary>
-        private static readonly (string names, Func<HitData.DamageModifiers, HitData.DamageModifier> pick)[] DamageTypes =
+        private static readonly (string name, Func<HitData.DamageModifiers, HitData.DamageModifier> pick)[] DamageTypes =
         {
             ("blunt", m => m.m_blunt), ("slash", m => m.m_slash), ("pierce", m => m.m_pierce),
             ("fire", m => m.m_fire), ("frost", m => m.m_frost), ("lightning", m => m.m_lightning),
@@ -466,7 +466,7 @@ namespace DemigodPanel.Ui
                 if (token == null) continue;
                 StringBuilder sink = good ? goodNames : badNames;
                 if (sink.Length > 0) sink.Append(", ");
-                sink.Append(NumberStyle.Element(t.names, true));
+                sink.Append(NumberStyle.Element(t.name, true));
             }
             strong = goodNames.Length > 0 ? goodNames.ToString() : Loc.T("$dgp_none");
             weak = badNames.Length > 0 ? badNames.ToString() : Loc.T("$dgp_none");
@@ -483,7 +483,7 @@ namespace DemigodPanel.Ui
                 string token = ModifierToken(t.pick(mods), out bool good);
                 if (token == null) continue;
                 shown++;
-                Sb.Append(UiFonts.Glyph('•', "-")).Append(' ').Append(NumberStyle.Element(t.names, true)).Append(": <color=#")
+                Sb.Append(UiFonts.Glyph('•', "-")).Append(' ').Append(NumberStyle.Element(t.name, true)).Append(": <color=#")
                   .Append(good ? "8fe08f" : "ff8a6a").Append('>').Append(Loc.T(token)).Append("</color>\n");
             }
             if (shown == 0) Sb.Append(Loc.T("$dgp_resist_none"));

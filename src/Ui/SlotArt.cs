@@ -15,7 +15,7 @@ internal static class SlotArt
     /// about 4.55px.
     /// </summary>
     public const float IconInset = 0.0711f;
-    public const float Extra = 1.125f;
+    public const float BackScale = 1.125f;
 
     private static bool _loaded;
     private static Sprite _ring, _back, _disc, _glow, _badge;
@@ -34,7 +34,7 @@ internal static class SlotArt
         RectTransform back = UiKit.Image(root, "Bg", Back, Color.white, false).rectTransform;
         // A negative inset grows the backing; at size 64 it is (1.125-1)*0.5*64 = 4px beyond the
         // box on each side.
-        UiKit.Fill(back, -size * (Extra - 1f) * 0.5f); // the backing reaches just past the ring
+        UiKit.Fill(back, -size * (BackScale - 1f) * 0.5f); // the backing reaches just past the ring
         image = UiKit.Image(root, "Icon", icon, Color.white, false);
         image.preserveAspect = true;
         UiKit.Fill(image.rectTransform, size * IconInset);

@@ -112,9 +112,9 @@ namespace DemigodPanel.Ui
             if (godKey != null && (godKey = KitCheck.TextGod(ndObject, godKey)) == null) return null;
             var kind = ndObject is DemigodAbility ? "$dgp_ab_" : "$dgp_tr_";
             var type = ndObject.GetType().Name;
-            var token = (godKey == null ? null : Find(kind + type + "_" + godKey.ToLowerInvariant() + suffix))
+            var text = (godKey == null ? null : Find(kind + type + "_" + godKey.ToLowerInvariant() + suffix))
                         ?? Find(kind + type + suffix);
-            return token == null ? null : sheet.Render(token);
+            return text == null ? null : sheet.Render(text);
         }
 
         private static string Find(string token)
@@ -337,11 +337,11 @@ namespace DemigodPanel.Ui
             }
             else
             {
-                foreach (var pair in new[] { "element", "armor", "strengths", "weaknesses" })
+                foreach (var field in new[] { "element", "armor", "strengths", "weaknesses" })
                 {
-                    var val = Lore(key, pair);
+                    var val = Lore(key, field);
                     if (val != null)
-                        body.Append(Header(Loc.T("$dgp_" + pair))).Append('\n')
+                        body.Append(Header(Loc.T("$dgp_" + field))).Append('\n')
                             .Append(sheet.Render(val)).Append("\n\n");
                 }
             }
