@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 14: Diagnostics Enabled and the dgp_perf console command. Timings are never compared with numbers.
+    // Diagnostics Enabled and the dgp_perf console command. Timings are never compared with numbers.
     public class DiagnosticsJobTests
     {
         [Fact]

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 10: choosing and switching gods from the panel (J5), the god-chosen message (J27), and the UI
-    // following god and Norse Demigods setting changes (J28).
+    // Choosing and switching gods from the panel, the god-chosen message, and the UI
+    // following god and Norse Demigods setting changes.
     public class GodJobTests
     {
         // Pantheon, the god's row (by its epithet), "Follow X": what the confirm box shows.

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 15: the HUD. The ability bar, key labels, status and god icons, the meters, companion bars, Norse
+    // The HUD. The ability bar, key labels, status and god icons, the meters, companion bars, Norse
     // Demigods' own meters, hiding, dragging, hover cards and the master switch, as `show` prints them.
     public class HudJobTests
     {
@@ -28,7 +28,7 @@ namespace DemigodPanel.Tests
 
         private static string Cfg(string file) => File.ReadAllText(file);
 
-        // ---- J12: the ability bar ----
+        // ---- the ability bar ----
 
         [Fact]
         public void TheBarShowsEachAbilityAndACastsCooldownGlowAndShortfall()
@@ -75,7 +75,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("DemigodAbilityBar: hidden", game.Run("set 03_-_Ability_Bar/Show_Ability_Bar false", "show"));
         }
 
-        // ---- J13: key labels ----
+        // ---- key labels ----
 
         [Fact]
         public void KeyLabelsFollowTheHotkeysAndATranslationRenamesAKey()
@@ -92,7 +92,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("Ulv 100%", game.Run("key C", "frames 3", "show"));
         }
 
-        // ---- J14: status icons ----
+        // ---- status icons ----
 
         [Fact]
         public void ACooldownCarriesThePanelsIconAndLeavesTheStatusListWhileTheBarShowsIt()
@@ -108,7 +108,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("[Icon: IconValkyrie]\n        Lightning Aura 10s", shown);
         }
 
-        // ---- J15: god icons ----
+        // ---- god icons ----
 
         [Fact]
         public void TheGodsEffectAndSkillWearTheGodsIconUntilTheModIsOff()
@@ -123,7 +123,7 @@ namespace DemigodPanel.Tests
             Assert.Equal("IconSkillDemigod", skillIcon());
         }
 
-        // ---- J16: the Energy and XP meters ----
+        // ---- the Energy and XP meters ----
 
         [Fact]
         public void TheMetersShowEnergyInTheGodsColourAndLevelProgress()
@@ -160,7 +160,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("DemigodMeters: shown, scale 1.5", game.Run("set 04_-_Meters/Scale 1.5", "show"));
         }
 
-        // ---- J17: companion bars ----
+        // ---- companion bars ----
 
         [Theory]
         [InlineData("Fenrir", "Ulv 100%")]
@@ -181,7 +181,7 @@ namespace DemigodPanel.Tests
             if (god == "Fenrir") Assert.Contains("DemigodCompanions: hidden", game.Run("set 05_-_Companions/Show_Companion_Bars false", "frames 3", "show"));
         }
 
-        // ---- J18: Norse Demigods' own meters ----
+        // ---- Norse Demigods' own meters ----
 
         [Fact]
         public void NorseDemigodsMetersAreParkedWhileOursShowAndBackWithTheirStyle()
@@ -200,7 +200,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("Ulv 100%", shown);
         }
 
-        // ---- J19: hiding while building ----
+        // ---- hiding while building ----
 
         [Fact]
         public void ABuildToolHidesTheBarAndMetersPerTheirSettings()
@@ -215,7 +215,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("DemigodMeters: shown", game.Run("use Hammer", "show"));
         }
 
-        // ---- J20: Path of Valheiman's skill tree ----
+        // ---- Path of Valheiman's skill tree ----
 
         [Fact]
         public void TheSkillTreeHidesTheHudAndTheTogglesWhileOpen()
@@ -231,7 +231,7 @@ namespace DemigodPanel.Tests
             Assert.Empty(game.Warnings);
         }
 
-        // ---- J21: dragging ----
+        // ---- dragging ----
 
         [Fact]
         public void ADraggedPartStaysOnScreenAndItsPositionIsSavedASecondLater()
@@ -265,7 +265,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("Energy Meter Position = {\"x\":-350.0,\"y\":80.0}", Cfg(nd));
         }
 
-        // ---- J22: hover cards ----
+        // ---- hover cards ----
 
         [Fact]
         public void HoveringASlotOrAMeterInTheEditorShowsItsCard()
@@ -282,7 +282,7 @@ namespace DemigodPanel.Tests
             Assert.DoesNotContain("$", xp);
         }
 
-        // ---- J35: the master switch ----
+        // ---- the master switch ----
 
         [Fact]
         public void EnabledOffHidesTheHudAndGivesNorseDemigodsItsOwnBack()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 19: a server's Demigods.yaml changes a god's kit, and the panel adapts to it.
+    // A server's Demigods.yaml changes a god's kit, and the panel adapts to it.
     public class KitJobTests
     {
         [Fact]

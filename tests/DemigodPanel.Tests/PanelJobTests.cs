@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 9: the Demigod panel, opened and read as a player does (J1-J4, J6-J11).
+    // The Demigod panel, opened and read as a player does.
     public class PanelJobTests
     {
         // What `show` prints, which must hold no raw token, unfilled slot or label left hanging.

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 12: Runestone Required (J24), the runestone opening the panel (J25) and the Hugin tip (J26).
+    // Runestone Required, the runestone opening the panel and the Hugin tip.
     public class RunestoneJobTests
     {
         private const string Required = "set 02_-_Runestone/Runestone_Required ";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 13: config migration and upgrade, batched saving, the file watcher, translations, server and ND version.
+    // Config migration and upgrade, batched saving, the file watcher, translations, server and ND version.
     public class SettingsJobTests
     {
         private const string OldHeader = "## Settings file was created by plugin NorseDemigodsUI v0.10.2\n\n";
@@ -26,7 +26,7 @@ namespace DemigodPanel.Tests
             return null;
         }
 
-        // ---- J29: migration ----
+        // ---- migration ----
 
         [Fact]
         public void AnOlderConfigMovesIntoTheNewSections()
@@ -62,7 +62,7 @@ namespace DemigodPanel.Tests
             Assert.DoesNotMatch(@"\[\d - ", File.ReadAllText(game.Cfg));
         }
 
-        // ---- J30: upgrade ----
+        // ---- upgrade ----
 
         [Fact]
         public void RunestoneRequiredIsSwitchedOnOnceByTheUpgrade()
@@ -80,7 +80,7 @@ namespace DemigodPanel.Tests
             Assert.Equal("false", Value(again, "02 - Runestone/Runestone Required"));
         }
 
-        // ---- J31: batched saving ----
+        // ---- batched saving ----
 
         [Fact]
         public void ChangesAreWrittenOnceASecondAfterTheLastOnAWorkerAndOnQuit()
@@ -127,7 +127,7 @@ namespace DemigodPanel.Tests
             Assert.Equal("1.5", Value(game, "03 - Ability Bar/Scale"));
         }
 
-        // ---- J32: watching ----
+        // ---- watching ----
 
         /// <summary>Plays frames until the file watcher's signal has been seen; the kernel's signals come when they come.</summary>
         private static void WaitFor(Session game, Func<bool> seen)
@@ -176,7 +176,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("DemigodAbilityBar: shown\n", game.Run("god Thor", "show"));   // at its normal size, not Scale 3
         }
 
-        // ---- J33: translations ----
+        // ---- translations ----
 
         [Fact]
         public void AUserTranslationShowsAndABadNameIsSkipped()
@@ -219,7 +219,7 @@ namespace DemigodPanel.Tests
             Assert.Contains("EdutFinnish", game.Run("key K", "show"));
         }
 
-        // ---- J36: server and version ----
+        // ---- server and version ----
 
         [Fact]
         public void ADedicatedServerRunsNothingAndWritesNoConfig()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DemigodPanel.Tests
 {
-    // Issue 11: your god's section in item tooltips and the crafting window (ItemGodTip's hook on GetTooltip).
+    // Your god's section in item tooltips and the crafting window (ItemGodTip's hook on GetTooltip).
     public class TooltipJobTests
     {
         private static readonly string[] Kit =
